@@ -1,0 +1,201 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using SimpleJSON;
+using DG.Tweening;
+
+public class IntelUI : MonoBehaviour
+{
+    const string LOADING_TEXT = "System Initializing";
+    const string FAILED_TO_LOAD_TEXT = "FAILED TO LOAD INTEL LINKS. CHECK INTERNET CONNECTION.";
+    const string NO_LINKS = "STAY TUNED, WE WILL BE POSTING LINKS SOON.";
+
+    [System.Serializable]
+    public class IntelEntry
+    {
+        public Sprite thumbnail;
+        public string videoTitle;
+        public string videoDescription;
+        public string videoURL;
+        public string videoID;
+        public string thumbnailURL;
+    }
+
+    string statusMsg;
+    [SerializeField] private Text errorMessage;
+    [SerializeField] private ScrollRect scrollrect;
+    [SerializeField] private GameObject content;
+    [SerializeField] private GameObject intelEntryPrefab;
+    [SerializeField] private Sprite defaultThumbnail;
+
+    List<IntelEntry> intelEntries;
+
+    [SerializeField] private HomeUI homeUI;
+
+    public void OpenIntel()
+    {
+        homeUI.gameObject.SetActive(false);
+        this.gameObject.SetActive(true);
+        transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1);
+        StartCoroutine(LoadCoroutine());
+
+        GameManager.instance.analytics.LogIntelLinksVisit();
+    }
+
+    IEnumerator LoadCoroutine()
+    {
+        gameObject.SetActive(true);
+
+        scrollrect.gameObject.SetActive(false);
+        errorMessage.gameObject.SetActive(true);
+        errorMessage.text = string.Empty;
+
+        this.errorMessage.DOText(LOADING_TEXT.ToUpper(), 0.025f * LOADING_TEXT.Length);
+
+        yield return StartCoroutine(GetEntries());
+
+        // Close deactivates this object, so a response arriving afterwards must not build entries.
+        if (!this.gameObject.activeSelf) //closed during loading
+            yield break;
+
+        // Empty list covers offline, request failure and a playlist with no items; statusMsg says
+        // which.
+        if (intelEntries.Count == 0)
+        {
+            // Typing speed is 0.025 seconds per character, so a 40-character message takes one
+            // second.
+            this.errorMessage.DOText(statusMsg.ToUpper(), 0.025f * statusMsg.Length);
+            yield break;
+        }
+
+        errorMessage.gameObject.SetActive(false);
+        scrollrect.gameObject.SetActive(true);
+
+        for (int i = 0; i < intelEntries.Count; i++)
+        {
+            // Entries are appended to content; Close removes them, so reopening does not duplicate
+            // them.
+            var intelEntryGO = GameObject.Instantiate(intelEntryPrefab, content.transform);
+            intelEntryGO.transform.Find("Thumbnail").GetComponent<Image>().sprite = intelEntries[i].thumbnail;
+            intelEntryGO.transform.Find("Title").GetComponent<Text>().text = intelEntries[i].videoTitle.ToUpper();
+            intelEntryGO.transform.Find("Description").GetComponent<Text>().text = intelEntries[i].videoDescription.ToUpper();
+
+            // Copied to a local so each listener keeps its own id rather than the loop variable.
+            var videoID = intelEntries[i].videoID;
+            intelEntryGO.GetComponent<Button>().onClick.AddListener(() => ClickIntelEntry(videoID));
+
+            // Each row shows defaultThumbnail until its own download finishes; a failed download
+            // leaves the default.
+            StartCoroutine(LoadThumbnailCoroutine(intelEntryGO.transform.Find("Thumbnail").GetComponent<Image>(), intelEntries[i].thumbnailURL));
+        }
+    }
+
+    IEnumerator GetEntries()
+    {
+        // Cleared first so a failed or offline load always leaves an empty list.
+        intelEntries = new List<IntelEntry>();
+       
+        if(Application.internetReachability == NetworkReachability.NotReachable)
+        {
+            statusMsg = IntelUI.FAILED_TO_LOAD_TEXT;
+            yield break;
+        }
+
+        // A cached response from an earlier open is reused, so the playlist is fetched at most
+        // once while it is non-empty.
+        var formattedResponse = GameManager.instance.youtubeDataAPIResponse;
+
+        if(string.IsNullOrEmpty(GameManager.instance.youtubeDataAPIResponse))
+        {
+            string url = "https://www.googleapis.com/youtube/v3/playlistItems?part=snippet&maxResults=4&playlistId=YOUR_PLAYLIST_ID&key=YOUR_YOUTUBE_API_KEY";
+
+            using (WWW www = new WWW(url))
+            {
+                yield return www;
+
+                if (www.error != null)
+                {
+                    print("API Failure : " + www.text);
+                    statusMsg = IntelUI.FAILED_TO_LOAD_TEXT;
+                    yield break;
+                }
+                else
+                {
+                    // Set before parsing so that a successful response with no items reports that
+                    // nothing is posted yet.
+                    statusMsg = IntelUI.NO_LINKS;
+                }
+
+                formattedResponse = www.text;
+
+                // Only successful responses are cached; failures are retried on the next open.
+                GameManager.instance.youtubeDataAPIResponse = www.text;
+            }
+        }
+
+        JSONNode data = JSON.Parse(formattedResponse);
+
+        // Only the first four playlist items are requested, per maxResults.
+        for (int i = 0; i < data["items"].AsArray.Count; i++)
+        {
+            var intelEntry = new IntelEntry();
+            intelEntry.thumbnail = defaultThumbnail;
+            intelEntry.thumbnailURL = data["items"][i]["snippet"]["thumbnails"]["default"]["url"].Value;
+            intelEntry.videoTitle = data["items"][i]["snippet"]["title"].Value;
+            intelEntry.videoDescription = data["items"][i]["snippet"]["description"].Value;
+            intelEntry.videoID = data["items"][i]["snippet"]["resourceId"]["videoId"].Value;
+            intelEntries.Add(intelEntry);
+        }
+    }
+
+    IEnumerator LoadThumbnailCoroutine(Image thumbnail, string url)
+    {
+        using (WWW www = new WWW(url))
+        {
+            yield return www;
+
+            if (www.error != null)
+            {
+                yield break;
+            }
+            else
+            {
+                thumbnail.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            }
+        }
+    }
+
+    public void Close()
+    {
+        // Stops pending loads so they cannot fill content after it is cleared.
+        StopAllCoroutines();
+        AudioManager.instance.PlaySoundEffect("Click");
+        this.gameObject.SetActive(false);
+
+        var contents = content.GetComponentsInChildren<Transform>();
+        for (int i = 0; i < contents.Length; i++)
+        {
+            // GetComponentsInChildren includes content itself, which must be kept.
+            if (contents[i] != content.transform)
+            {
+                Destroy(contents[i].gameObject);
+            }
+        }
+
+        homeUI.gameObject.SetActive(true);
+    }
+
+    public void OnClickClose()
+    {
+        // Close also plays the click sound, so this path plays it twice.
+        AudioManager.instance.PlaySoundEffect("Click");
+        Close();
+    }
+
+    void ClickIntelEntry(string id)
+    {
+        AudioManager.instance.PlaySoundEffect("Click");
+        UIHelper.instance.videoUI.PlayFromID(id);
+    }
+}

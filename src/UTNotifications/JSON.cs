@@ -1,0 +1,222 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UTNotifications
+{
+    /// <summary>
+    /// JSON object node backed by a Dictionary. Index-based access follows the dictionary's
+    /// enumeration order, which can differ from insertion order after removals.
+    /// </summary>
+    public class JSONClass : JSONNode, IEnumerable
+    {
+        private Dictionary<string, JSONNode> m_Dict = new Dictionary<string, JSONNode>();
+        public override JSONNode this[string aKey]
+        {
+            get
+            {
+                if (this.m_Dict.ContainsKey(aKey))
+                {
+                    return this.m_Dict[aKey];
+                }
+                // A missing key yields a JSONLazyCreator bound to this object and key, instead of
+                // null.
+                return new JSONLazyCreator(this, aKey);
+            }
+            // Assignment overwrites an existing key or adds a new one. A null key throws
+            // ArgumentNullException from the dictionary.
+            set
+            {
+                if (this.m_Dict.ContainsKey(aKey))
+                {
+                    this.m_Dict[aKey] = value;
+                }
+                else
+                {
+                    this.m_Dict.Add(aKey, value);
+                }
+            }
+        }
+        public override JSONNode this[int aIndex]
+        {
+            get
+            {
+                // Out of range returns null. ElementAt walks the entries, so index access costs
+                // O(n).
+                if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+                {
+                    return null;
+                }
+                return Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex).Value;
+            }
+            set
+            {
+                // An out-of-range assignment is silently ignored. Nothing is appended by index.
+                if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+                {
+                    return;
+                }
+                string text = Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex).Key;
+                this.m_Dict[text] = value;
+            }
+        }
+        public override int Count
+        {
+            get
+            {
+                return this.m_Dict.Count;
+            }
+        }
+        public override void Add(string aKey, JSONNode aItem)
+        {
+            if (!string.IsNullOrEmpty(aKey))
+            {
+                if (this.m_Dict.ContainsKey(aKey))
+                {
+                    this.m_Dict[aKey] = aItem;
+                }
+                else
+                {
+                    this.m_Dict.Add(aKey, aItem);
+                }
+            }
+            else
+            {
+                // A null or empty key stores the item under a fresh GUID string, so repeated
+                // keyless adds never collide.
+                this.m_Dict.Add(Guid.NewGuid().ToString(), aItem);
+            }
+        }
+        public override JSONNode Remove(string aKey)
+        {
+            if (!this.m_Dict.ContainsKey(aKey))
+            {
+                return null;
+            }
+            JSONNode result = this.m_Dict[aKey];
+            this.m_Dict.Remove(aKey);
+            return result;
+        }
+        public override JSONNode Remove(int aIndex)
+        {
+            if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+            {
+                return null;
+            }
+            KeyValuePair<string, JSONNode> keyValuePair = Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex);
+            this.m_Dict.Remove(keyValuePair.Key);
+            return keyValuePair.Value;
+        }
+        public override JSONNode Remove(JSONNode aNode)
+        {
+            JSONNode result;
+            try
+            {
+                // Matches by reference, not value, and removes only the first match. First throws
+                // when nothing matches, and the catch turns that into null.
+                KeyValuePair<string, JSONNode> keyValuePair = Enumerable.First<KeyValuePair<string, JSONNode>>(Enumerable.Where<KeyValuePair<string, JSONNode>>(this.m_Dict, (KeyValuePair<string, JSONNode> k) => ReferenceEquals(k.Value, aNode)));
+                this.m_Dict.Remove(keyValuePair.Key);
+                result = aNode;
+            }
+            catch
+            {
+                result = null;
+            }
+            return result;
+        }
+        public override IEnumerable<JSONNode> Childs
+        {
+            get
+            {
+                foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+                {
+                    yield return current.Value;
+                }
+            }
+        }
+        /// <summary>
+        /// Yields KeyValuePair&lt;string, JSONNode&gt; entries as object, unlike Childs, which
+        /// yields values only.
+        /// </summary>
+        public IEnumerator GetEnumerator()
+        {
+            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            {
+                yield return current;
+            }
+        }
+        public override string ToString()
+        {
+            string text = "{";
+            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            {
+                // Before the first entry, text is just "{" (length 1). After it, text is longer
+                // than 2, so every later entry gets a leading comma.
+                if (text.Length > 2)
+                {
+                    text += ", ";
+                }
+                string text2 = text;
+                text = string.Concat(new string[]
+                {
+                    text2,
+                    "\"",
+                    JSONNode.Escape(current.Key),
+                    "\":",
+                    current.Value.ToString()
+                });
+            }
+            text += "}";
+            return text;
+        }
+        public override string ToString(string aPrefix)
+        {
+            string text = "{ ";
+            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            {
+                // Same scheme, starting from "{ " (length 2).
+                if (text.Length > 3)
+                {
+                    text += ", ";
+                }
+                text = text + "\n" + aPrefix + "   ";
+                string text2 = text;
+                text = string.Concat(new string[]
+                {
+                    text2,
+                    "\"",
+                    JSONNode.Escape(current.Key),
+                    "\" : ",
+                    current.Value.ToString(aPrefix + "   ")
+                });
+            }
+            text = text + "\n" + aPrefix + "}";
+            return text;
+        }
+        public override void Serialize(BinaryWriter aWriter)
+        {
+            // Tag 2 marks an object. It is followed by an Int32 count, then length-prefixed key
+            // strings each followed by its value. A reader must consume fields in exactly this
+            // order.
+            aWriter.Write((byte)2);
+            aWriter.Write(this.m_Dict.Count);
+            foreach (string current in this.m_Dict.Keys)
+            {
+                aWriter.Write(current);
+                this.m_Dict[current].Serialize(aWriter);
+            }
+        }
+    }
+    public static class JSON
+    {
+        /// <summary>
+        /// Delegates to JSONNode.Parse.
+        /// </summary>
+        public static JSONNode Parse(string aJSON)
+        {
+            return JSONNode.Parse(aJSON);
+        }
+    }
+}
