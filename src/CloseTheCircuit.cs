@@ -363,7 +363,7 @@ public class CloseTheCircuit : MonoBehaviour
                 }
                 else
                 {
-                    spawnedTiles[i].GetComponent<CircuitTile>().SetImmovable(resetFlow: false);
+                    spawnedTiles[i].GetComponent<CircuitTile>().SetImmovable(false);
                 }                
             }
 
@@ -429,7 +429,7 @@ public class CloseTheCircuit : MonoBehaviour
 
         for (int i=0;i<pathTileTypes.Count;i++)
         {
-            spawnedTiles[pathIndices[i]].GetComponent<CircuitTile>().SetTile(pathTileTypes[i], isMovable: false);
+            spawnedTiles[pathIndices[i]].GetComponent<CircuitTile>().SetTile(pathTileTypes[i], false);
         }
 
         List<CircuitTile> tilesToSwap = new List<CircuitTile>();
@@ -482,8 +482,8 @@ public class CloseTheCircuit : MonoBehaviour
             int r1 = Random.Range(0, tilesToSwap.Count);
             int r2 = Random.Range(0, tilesToSwap.Count);
             TileType cache = tilesToSwap[r1].type;
-            tilesToSwap[r1].SetTile(tilesToSwap[r2].type, isMovable: false);
-            tilesToSwap[r2].SetTile(cache, isMovable: false);
+            tilesToSwap[r1].SetTile(tilesToSwap[r2].type, false);
+            tilesToSwap[r2].SetTile(cache, false);
         }        
     }
 
@@ -1425,7 +1425,7 @@ public class CloseTheCircuit : MonoBehaviour
             yield return new WaitWhile(() => gameState == GameState.none);
             ctcInput.Clear();
             ctcInput.enabled = false;
-            gameUI.PointsPoolOutro(pass: gameState == GameState.pass, fail: gameState == GameState.restart);
+            gameUI.PointsPoolOutro(gameState == GameState.pass, gameState == GameState.restart);
 
             // This stop matters on restart, when the current may still be moving. After a pass or
             // fail the coroutine has already ended itself.
@@ -1585,8 +1585,8 @@ public class CloseTheCircuit : MonoBehaviour
         yield return new WaitUntil(() => _tile.type == TileType.cornerTR);
 
         // Locks both swapped tiles so the tutorial board cannot be changed again.
-        _tile.SetImmovable(resetFlow: false);
-        spawnedTiles[2].GetComponent<CircuitTile>().SetImmovable(resetFlow: false);
+        _tile.SetImmovable(false);
+        spawnedTiles[2].GetComponent<CircuitTile>().SetImmovable(false);
 
         UIHelper.instance.tutorialUI.hand.transform.DOKill();
         yield return null;

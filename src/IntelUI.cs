@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleJSON;
+using UTNotifications;
 using DG.Tweening;
 
 public class IntelUI : MonoBehaviour

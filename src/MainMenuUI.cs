@@ -297,7 +297,7 @@ public class MainMenuUI : MonoBehaviour
         AudioManager.instance.PlaySoundEffect("Click");
         clueGroup.gameObject.SetActive(true);
         clueGroup.SetType(CluesUI.Type.chad);
-        GameManager.instance.analytics.LogGalnozoClueVisit();
+        GameManager.instance.analytics.LogCwcClueVisit();
         clueGroup.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
     }
 

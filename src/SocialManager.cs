@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using System.Linq;
 using UnityEngine.UI;
-using Leaderboards;
+using static Leaderboards;
 
 /// <summary>
 /// Handles Play Games sign-in and reads and reports the weekly global leaderboard.

@@ -57,7 +57,7 @@ public class TutorialUI : MonoBehaviour
 	/// Highlights a copy of obj under highlightedObjectsRoot and leaves the original in place.
 	/// World position and local scale are copied so the copy sits exactly over the original.
 	/// </summary>
-	public void HighlightObject(GameObject obj, bool attachListener = false)
+	public void HighlightObject(GameObject obj, bool pulse = true)
 	{
 		GameObject newObj = Instantiate(obj, highlightedObjectsRoot.transform);
 		newObj.transform.position = obj.transform.position;
@@ -65,9 +65,9 @@ public class TutorialUI : MonoBehaviour
 
 		Button button = newObj.GetComponentInChildren<Button>();
 
-		// Only when attachListener is set does a Button in the copy get the pointing hand and set
+		// Only when pulse is set does a Button in the copy get the pointing hand and set
 		// isActionComplete on tap. Otherwise the copy is for display only.
-		if (button != null && attachListener)
+		if (button != null && pulse)
 		{
 			hand.SetActive(true);
 			SetHandLabel("TAP HERE");

@@ -261,7 +261,7 @@ public class UIHelper : MonoBehaviour
 	/// Callbacks run before the panel closes. ignoreTimescale lets the fade play while
 	/// Time.timeScale is zero.
 	/// </summary>
-	public void Confirm(string msg, string title, System.Action yesCallback, System.Action noCallback, bool ignoreTimescale = false)
+	public void Confirm(string msg, string title, System.Action yesCallback, System.Action noCallback = null, bool ignoreTimescale = false)
 	{
 		confirmGroup.SetActive(true);
 
