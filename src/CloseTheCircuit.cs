@@ -538,7 +538,7 @@ public class CloseTheCircuit : MonoBehaviour
 
         // The initial direction follows the same rule as the initial flow in MoveCurrentCoroutine
         // and IsValidSolution. All three must stay in step.
-        if (solutionPath == SolutionPath.vertical)
+        if (solutionPath == SolutionPath.horizontal)
         {
             if (startX == 0)
             {
@@ -906,7 +906,7 @@ public class CloseTheCircuit : MonoBehaviour
         int x = startX;
         int y = startY;
 
-        if (solutionPath == SolutionPath.vertical)
+        if (solutionPath == SolutionPath.horizontal)
         {
             if (startX == 0)
             {
@@ -1109,7 +1109,7 @@ public class CloseTheCircuit : MonoBehaviour
         int y = startY;
         bool isFirstTile = true;
 
-        if (solutionPath == SolutionPath.vertical)
+        if (solutionPath == SolutionPath.horizontal)
         {
             if (startX == 0)
             {

@@ -16,13 +16,16 @@ namespace Player
     /// that is screen = (540 + x * 960 / 255, 960 + y * 960 / 255) for world (x, y). Worked out by hand:
     /// the board's tiles are the children of "BoardCanvas/BoardRoot/Board" in row-major order
     /// (index = row * n + col, row 0 at the top), n = the level's board size, cell c = 300 / (n + 2),
-    /// spacing = padding = 3, and the board's top-left is at world (-120, 120), so tile (col, row) is at
-    /// world x = -120 + 3 + col * (c + 3) + c / 2, y = 120 - 3 - row * (c + 3) - c / 2.
-    /// Example: a 3x3 board (c = 60), tile (0, 0) is at world (-87, 87), screen (212.5, 1287.5).
+    /// spacing = padding = 3, and the board's top-left is at world (-110, 110), so tile (col, row) is at
+    /// world x = -110 + 3 + col * (c + 3) + c / 2, y = 110 - 3 - row * (c + 3) - c / 2.
+    /// Example: a 3x3 board (c = 60), tile (0, 0) is at world (-77, 77), screen (250.1, 1249.9).
     /// Drag from one movable tile's screen point to another's to swap them.
     /// </summary>
     public static class CloseTheCircuitScene
     {
+        static Sprite[] sprites;
+        static GameObject tilePrefab;
+
         public static void Build()
         {
             Managers.Build();
@@ -34,21 +37,27 @@ namespace Player
             CTCInput input = gameObject.AddComponent<CTCInput>();
             MiniGameScoring scoring = gameObject.AddComponent<MiniGameScoring>();
 
-            Sprite[] sprites = new Sprite[8];
-            for (int i = 0; i < sprites.Length; i++)
+            if (sprites == null)
             {
-                sprites[i] = Blank("Tile" + i);
+                sprites = new Sprite[8];
+                for (int i = 0; i < sprites.Length; i++)
+                {
+                    sprites[i] = Blank("Tile" + i);
+                }
             }
-
-            GameObject tilePrefab = EngineHost.CreatePrefab("Tile");
-            tilePrefab.AddComponent<RectTransform>();
-            Tile(tilePrefab, sprites);
-            tilePrefab.AddComponent<BoxCollider>();
+            // The prefab is an asset: made once, and again after EngineHost.Reset destroyed it.
+            if (tilePrefab == null)
+            {
+                tilePrefab = EngineHost.CreatePrefab("Tile");
+                tilePrefab.AddComponent<RectTransform>();
+                Tile(tilePrefab, sprites);
+                tilePrefab.AddComponent<BoxCollider>();
+            }
 
             Transform canvas = Obj("BoardCanvas").transform;
             canvas.gameObject.AddComponent<Canvas>();
             Transform boardRoot = Obj("BoardRoot", canvas).transform;
-            boardRoot.localPosition = new Vector3(-120f, 120f, 0f);
+            boardRoot.localPosition = new Vector3(-110f, 110f, 0f);
             GridLayoutGroup board = Obj("Board", boardRoot).AddComponent<GridLayoutGroup>();
             board.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
             board.gameObject.AddComponent<Image>().color = Color.clear;

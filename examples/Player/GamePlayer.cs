@@ -43,8 +43,10 @@ namespace Player
 
         public void Execute(string commandLine)
         {
-            string line = commandLine.Trim();
-            if (line.Length == 0 || line.StartsWith("#"))
+            string line = commandLine;
+            int comment = line.StartsWith("#") ? 0 : line.IndexOf(" #", StringComparison.Ordinal);
+            line = (comment >= 0 ? line.Substring(0, comment) : line).Trim();
+            if (line.Length == 0)
             {
                 return;
             }
