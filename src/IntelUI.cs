@@ -173,7 +173,7 @@ public class IntelUI : MonoBehaviour
         AudioManager.instance.PlaySoundEffect("Click");
         this.gameObject.SetActive(false);
 
-        var contents = content.GetComponentsInChildren<Transform>();
+        var contents = content.GetComponentsInChildren<Transform>(true);
         for (int i = 0; i < contents.Length; i++)
         {
             // GetComponentsInChildren includes content itself, which must be kept.

@@ -24,6 +24,14 @@ namespace Player
         public GamePlayer(string dataFolder, int seed = 0, string playlists = null)
         {
             EngineHost.Reset();
+            // A new launch: the store connection IAPManager keeps in static fields is gone, as in a new process.
+            foreach (System.Reflection.FieldInfo field in typeof(IAPManager).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral)
+                {
+                    field.SetValue(null, null);
+                }
+            }
             Directory.CreateDirectory(dataFolder);
             EngineHost.DataFolder = dataFolder;
             EngineHost.Seed(seed);

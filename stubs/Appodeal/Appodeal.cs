@@ -1,5 +1,5 @@
 // Stand-in for the Appodeal Unity SDK (AppodealAds.Unity.Api.Appodeal): interstitials and rewarded videos
-// that load after initialize while online, show on simulated time and reload after closing (auto cache).
+// that load after initialize while online, show on simulated time (only while online) and reload after closing (auto cache).
 using AppodealAds.Unity.Common;
 using UnityEngine;
 
@@ -65,9 +65,10 @@ namespace AppodealAds.Unity.Api
             rewardedListener = listener;
         }
 
+        // Reports the cache only, whatever the connection (the game checks reachability itself).
         public static bool isLoaded(int adTypes)
         {
-            return (loadedTypes & adTypes) == adTypes && EngineHost.Online;
+            return (loadedTypes & adTypes) == adTypes;
         }
 
         public static bool canShow(int adTypes)
@@ -78,7 +79,8 @@ namespace AppodealAds.Unity.Api
         public static bool show(int adTypes, string placement)
         {
             int type = adTypes;
-            if ((type != INTERSTITIAL && type != REWARDED_VIDEO) || !canShow(type))
+            // Offline a cached ad cannot be served: nothing shows and no callback comes.
+            if ((type != INTERSTITIAL && type != REWARDED_VIDEO) || !canShow(type) || !EngineHost.Online)
             {
                 return false;
             }
