@@ -14,7 +14,7 @@ namespace AppodealAds.Unity.Api
         const float RetrySeconds = 10f;
         const float AdSeconds = 3f;
 
-        static int initializedTypes, loadedTypes, loadingTypes, failNextTypes;
+        static int initializedTypes, loadedTypes, loadingTypes;
         static int autoCacheTypes = INTERSTITIAL | REWARDED_VIDEO;
         static bool skipNext;
         static IInterstitialAdListener interstitialListener;
@@ -24,7 +24,7 @@ namespace AppodealAds.Unity.Api
         {
             EngineHost.OnReset += () =>
             {
-                initializedTypes = loadedTypes = loadingTypes = failNextTypes = 0;
+                initializedTypes = loadedTypes = loadingTypes = 0;
                 autoCacheTypes = INTERSTITIAL | REWARDED_VIDEO;
                 skipNext = false;
                 interstitialListener = null;
@@ -36,12 +36,6 @@ namespace AppodealAds.Unity.Api
         public static void SkipNextAd()
         {
             skipNext = true;
-        }
-
-        /// <summary>Host hook: the next load of each given ad type fails.</summary>
-        public static void FailNextLoad(int adTypes = INTERSTITIAL | REWARDED_VIDEO)
-        {
-            failNextTypes |= adTypes;
         }
 
         public static void initialize(string appKey, int adTypes, bool hasConsent)
@@ -152,8 +146,7 @@ namespace AppodealAds.Unity.Api
         static void FinishLoad(int type)
         {
             loadingTypes &= ~type;
-            bool failed = !EngineHost.Online || (failNextTypes & type) != 0;
-            failNextTypes &= ~type;
+            bool failed = !EngineHost.Online;
             if (!failed)
             {
                 loadedTypes |= type;

@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): initializes with the products the game adds (no prices:
-// no store gives any), answers every purchase unpaid unless a test called StoreStandIn.ApproveNextPurchase().
+// no store gives any), answers every purchase unpaid.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Purchasing.Extension;
@@ -155,24 +155,12 @@ namespace UnityEngine.Purchasing
     /// <summary>The initialized store: controller and extensions of the stand-in.</summary>
     public class StoreStandIn : IStoreController, IExtensionProvider, IAppleExtensions
     {
-        static bool approveNext;
         readonly IStoreListener listener;
-
-        static StoreStandIn()
-        {
-            EngineHost.OnReset += () => approveNext = false;
-        }
 
         internal StoreStandIn(IStoreListener listener, ProductCollection products)
         {
             this.listener = listener;
             this.products = products;
-        }
-
-        /// <summary>For a test's own call only: the next purchase is paid (ProcessPurchase).</summary>
-        public static void ApproveNextPurchase()
-        {
-            approveNext = true;
         }
 
         public ProductCollection products { get; }
@@ -184,11 +172,6 @@ namespace UnityEngine.Purchasing
                 if (product == null || !product.availableToPurchase)
                 {
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-                }
-                else if (approveNext)
-                {
-                    approveNext = false;
-                    listener.ProcessPurchase(new PurchaseEventArgs(product));
                 }
                 else
                 {
