@@ -81,7 +81,7 @@ namespace Game.Tests
             Assert.Equal(0.35f, content.GetChild(4).GetComponent<CanvasGroup>().alpha);
             Assert.True(content.GetChild(4).Find("RewardClaimed").gameObject.activeSelf);
             Assert.Equal(1f, content.GetChild(5).GetComponent<CanvasGroup>().alpha);
-            Assert.True(content.GetChild(3).Find("Rewards/Weapon").gameObject.activeSelf); // Ninja Stars at rank 5
+            Assert.True(content.GetChild(3).Find("Rewards/Weapon").gameObject.activeSelf); // Throwing Stars at rank 5
             Assert.True(content.GetChild(6).Find("Rewards/Weapon").gameObject.activeSelf); // Smoke Bomb at rank 8
 
             Restart();

@@ -162,7 +162,7 @@ namespace Game.Tests
             Menu(bits: 1300);
             player.Click("MainMenu/BottomGroup/OpX");
             Weapon(0, "Buy");
-            Assert.Contains("MainMenu/OpX/WeaponPurchased/Info/Title: NINJA STARS", player.Show());
+            Assert.Contains("MainMenu/OpX/WeaponPurchased/Info/Title: THROWING STARS", player.Show());
             player.Click("MainMenu/OpX/WeaponPurchased/Claim");
             Weapon(2, "Buy");
             Assert.Contains("UIHelper/Notify/Message: NOT ENOUGH BITS", player.Show());
