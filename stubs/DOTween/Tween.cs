@@ -323,11 +323,6 @@ namespace DG.Tweening
             t.Kill(complete);
         }
 
-        public static void Complete(this Tween t)
-        {
-            t.Complete();
-        }
-
         public static bool IsPlaying(this Tween t)
         {
             return t.active;

@@ -7,13 +7,12 @@ namespace Firebase.Messaging
 {
     public sealed class FirebaseNotification
     {
-        public string Title { get; internal set; }
         public string Body { get; internal set; }
     }
 
     public sealed class FirebaseMessage
     {
-        public IDictionary<string, string> Data { get; internal set; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
         public FirebaseNotification Notification { get; internal set; }
     }
 

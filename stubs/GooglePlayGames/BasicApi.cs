@@ -6,21 +6,17 @@ namespace GooglePlayGames.BasicApi
     public enum LeaderboardStart { TopScores = 1, PlayerCentered = 2 }
     public enum LeaderboardCollection { Public = 1, Social = 2 }
     public enum LeaderboardTimeSpan { Daily = 1, Weekly = 2, AllTime = 3 }
-    public enum ResponseStatus { Success = 1, SuccessWithStale = 2, LicenseCheckFailed = -1, InternalError = -2, NotAuthorized = -3, VersionUpdateRequired = -4, Timeout = -5 }
+    public enum ResponseStatus { Success = 1, SuccessWithStale = 2, NotAuthorized = -3 }
 
     public class LeaderboardScoreData
     {
-        internal LeaderboardScoreData(string leaderboardId, ResponseStatus status)
+        internal LeaderboardScoreData(ResponseStatus status)
         {
-            Id = leaderboardId;
             Status = status;
         }
 
         public bool Valid => Status == ResponseStatus.Success || Status == ResponseStatus.SuccessWithStale;
         public ResponseStatus Status { get; }
-        public string Id { get; }
-        public ulong ApproximateCount { get; internal set; }
-        public IScore PlayerScore { get; internal set; }
         public IScore[] Scores { get; internal set; } = new IScore[0];
     }
 }

@@ -71,7 +71,7 @@ namespace GooglePlayGames
             return (list ?? new List<Entry>())
                 .Where(e => e.date >= since && (collection == LeaderboardCollection.Public || e.userId == PlayGamesPlatform.LocalUserId))
                 .OrderByDescending(e => e.value)
-                .Select((e, i) => new PlayGamesScore(leaderboardId, e.userId, e.value, e.date, i + 1))
+                .Select((e, i) => new PlayGamesScore(e.userId, e.value, i + 1))
                 .ToList();
         }
 

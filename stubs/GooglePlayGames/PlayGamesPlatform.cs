@@ -28,8 +28,8 @@ namespace GooglePlayGames
             user = new PlayGamesLocalUser(this);
         }
 
-        /// <summary>Host setting: the signed-in player's display name.</summary>
-        public static string LocalUserName { get; set; } = "Player";
+        /// <summary>The signed-in player's display name.</summary>
+        public static string LocalUserName { get; } = "Player";
 
         public static bool DebugLogEnabled { get; set; }
 
@@ -75,15 +75,13 @@ namespace GooglePlayGames
         public void LoadScores(string leaderboardId, LeaderboardStart start, int rowCount, LeaderboardCollection collection,
             LeaderboardTimeSpan timeSpan, Action<LeaderboardScoreData> callback)
         {
-            LeaderboardScoreData data = new LeaderboardScoreData(leaderboardId, authenticated && EngineHost.Online ? ResponseStatus.Success : ResponseStatus.NotAuthorized);
+            LeaderboardScoreData data = new LeaderboardScoreData(authenticated && EngineHost.Online ? ResponseStatus.Success : ResponseStatus.NotAuthorized);
             if (data.Valid)
             {
                 List<PlayGamesScore> ranked = LeaderboardStore.Ranked(leaderboardId, timeSpan, collection);
                 int mine = ranked.FindIndex(s => s.userID == LocalUserId);
                 int first = start == LeaderboardStart.PlayerCentered && mine >= 0 ? Math.Max(0, mine - rowCount / 2) : 0;
                 data.Scores = ranked.Skip(first).Take(rowCount).ToArray<IScore>();
-                data.PlayerScore = mine >= 0 ? ranked[mine] : null;
-                data.ApproximateCount = (ulong)ranked.Count;
             }
             EngineHost.After(0, () => callback?.Invoke(data));
         }
@@ -139,18 +137,14 @@ namespace GooglePlayGames
 
     public class PlayGamesScore : IScore
     {
-        internal PlayGamesScore(string leaderboardId, string userId, long value, DateTime date, int rank)
+        internal PlayGamesScore(string userId, long value, int rank)
         {
-            leaderboardID = leaderboardId;
             userID = userId;
             this.value = value;
-            this.date = date;
             this.rank = rank;
         }
 
-        public string leaderboardID { get; set; }
-        public long value { get; set; }
-        public DateTime date { get; }
+        public long value { get; }
         public string userID { get; }
         public int rank { get; }
     }
@@ -190,7 +184,7 @@ namespace GooglePlayGames
                     ? ranked.Where(s => userFilter.Contains(s.userID))
                     : ranked.Skip(Math.Max(0, range.from - 1)).Take(range.count)).ToArray<IScore>();
                 localUserScore = ranked.FirstOrDefault(s => s.userID == PlayGamesPlatform.LocalUserId)
-                    ?? new PlayGamesScore(id, PlayGamesPlatform.LocalUserId, 0, DateTime.MinValue, 0);
+                    ?? new PlayGamesScore(PlayGamesPlatform.LocalUserId, 0, 0);
             }
             EngineHost.After(0, () => callback?.Invoke(ok));
         }

@@ -30,12 +30,6 @@ namespace UnityEngine
             get { return playing; }
         }
 
-        public float time
-        {
-            get { return position; }
-            set { position = Mathf.Max(0f, value); }
-        }
-
         /// <summary>Starts the clip from the beginning; a disabled source or an inactive object does nothing.</summary>
         public void Play()
         {

@@ -29,16 +29,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        public void RemoveListener(TAction call)
-        {
-            listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         internal override UnityEventBase CloneEvent()
         {
             UnityEventBase<TAction> copy = (UnityEventBase<TAction>)MemberwiseClone();

@@ -1,8 +1,6 @@
 // Stand-in for Unity's rendering assets and renderers: Texture, Texture2D, RenderTexture, Sprite, Shader,
 // Material, Renderer, LineRenderer, SpriteRenderer, ParticleSystem. Art is a blank placeholder: only sizes,
-// colours, positions and texture offsets are kept.
-using System.Collections.Generic;
-
+// colours and positions are kept.
 namespace UnityEngine
 {
     public class Texture : Object
@@ -31,13 +29,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite();
         }
     }
 
@@ -49,54 +43,19 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Nothing is rendered, so texture offsets and scales only matter to a renderer and are not kept.</summary>
     public class Material : Object
     {
-        public Shader shader;
-        readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-        readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-
         public Material(Shader shader)
         {
-            this.shader = shader;
-        }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            offsets = new Dictionary<string, Vector2>(source.offsets);
-            scales = new Dictionary<string, Vector2>(source.scales);
-        }
-
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset("_MainTex"); }
-            set { SetTextureOffset("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
         }
 
         public void SetTextureOffset(string name, Vector2 value)
         {
-            offsets[name] = value;
-        }
-
-        public Vector2 GetTextureOffset(string name)
-        {
-            return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero;
         }
 
         public void SetTextureScale(string name, Vector2 value)
         {
-            scales[name] = value;
-        }
-
-        public Vector2 GetTextureScale(string name)
-        {
-            return scales.TryGetValue(name, out Vector2 v) ? v : Vector2.one;
         }
     }
 
@@ -145,19 +104,11 @@ namespace UnityEngine
         public Color color = Color.white;
     }
 
-    /// <summary>Only its play state: no particles are simulated.</summary>
+    /// <summary>No particles are simulated.</summary>
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
         }
 
         public void Clear()

@@ -5,13 +5,10 @@ namespace UnityEngine
 {
     public enum DeviceOrientation
     {
-        Unknown,
         Portrait,
         PortraitUpsideDown,
         LandscapeLeft,
-        LandscapeRight,
-        FaceUp,
-        FaceDown
+        LandscapeRight
     }
 
     public static class Input

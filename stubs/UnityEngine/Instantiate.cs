@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent)
         {
             if (!original)
             {
@@ -38,16 +38,14 @@ namespace UnityEngine
                     CopyFields(pairs[i], pairs[i + 1], typeof(Component), map);
                 }
                 root.name = source.name + "(Clone)";
-                Vector3 worldPos = position ?? source.tf.position;
-                Quaternion worldRot = rotation ?? source.tf.rotation;
                 if (parent != null)
                 {
                     root.tf.SetParent(parent, false);
                 }
-                if (parent == null || position.HasValue)
+                else
                 {
-                    root.tf.position = worldPos;
-                    root.tf.rotation = worldRot;
+                    root.tf.position = source.tf.position;
+                    root.tf.rotation = source.tf.rotation;
                 }
             }
             finally

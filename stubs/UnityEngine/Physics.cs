@@ -56,29 +56,18 @@ namespace UnityEngine
 
     public struct Ray
     {
-        Vector3 dir;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
-            dir = direction.normalized;
         }
 
         public Vector3 origin { get; set; }
-
-        public Vector3 direction
-        {
-            get { return dir; }
-            set { dir = value.normalized; }
-        }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collider : Component
@@ -119,7 +108,7 @@ namespace UnityEngine
                     continue;
                 }
                 found = true;
-                hitInfo = new RaycastHit { collider = box, distance = d, point = new Vector3(o.x, o.y, o.z + d) };
+                hitInfo = new RaycastHit { collider = box, distance = d };
             }
             return found;
         }

@@ -61,13 +61,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Remove(key);
-            store.floats[key] = value;
-            Save();
-        }
-
         public static void SetString(string key, string value)
         {
             Remove(key);
@@ -78,11 +71,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0)
         {
             return store.ints.TryGetValue(key, out int v) ? v : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return store.floats.TryGetValue(key, out float v) ? v : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")

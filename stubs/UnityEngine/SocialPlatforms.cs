@@ -41,7 +41,7 @@ namespace UnityEngine
 namespace UnityEngine.SocialPlatforms
 {
     public enum UserScope { Global, FriendsOnly }
-    public enum TimeScope { Today, Week, AllTime }
+    public enum TimeScope { Today, Week }
 
     public struct Range
     {
@@ -78,9 +78,7 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IScore
     {
-        string leaderboardID { get; set; }
-        long value { get; set; }
-        DateTime date { get; }
+        long value { get; }
         string userID { get; }
         int rank { get; }
     }

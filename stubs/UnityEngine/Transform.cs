@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform: hierarchy, positions (parent position + local; parent rotation/scale ignored), rect sizes.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -54,12 +53,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return parentTf == null ? localScale : Vector3.Scale(parentTf.lossyScale, localScale); }
@@ -100,11 +93,6 @@ namespace UnityEngine
                 }
                 return t;
             }
-        }
-
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
         }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -185,32 +173,6 @@ namespace UnityEngine
                 t = next;
             }
             return t;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return parentTf == null ? 0 : parentTf.children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTf == null)
-            {
-                return;
-            }
-            List<Transform> list = parentTf.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
         }
 
         public IEnumerator GetEnumerator()

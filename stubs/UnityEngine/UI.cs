@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
 
@@ -43,11 +42,6 @@ namespace UnityEngine
         {
             get { return left + right; }
         }
-
-        public int vertical
-        {
-            get { return top + bottom; }
-        }
     }
 }
 
@@ -55,10 +49,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
     }
 }
 

@@ -82,12 +82,6 @@ namespace UnityEngine.Video
             get { return frameTexture; }
         }
 
-        public double time
-        {
-            get { return position; }
-            set { position = Math.Max(0.0, value); }
-        }
-
         public double length
         {
             get
@@ -117,11 +111,6 @@ namespace UnityEngine.Video
         {
             playing = true;
             Prepare();
-        }
-
-        public void Pause()
-        {
-            playing = false;
         }
 
         /// <summary>Like the engine: stops, rewinds and releases the texture (isPrepared becomes false).</summary>

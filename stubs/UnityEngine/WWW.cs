@@ -22,8 +22,6 @@ namespace UnityEngine
         string failure;
         byte[] body = new byte[0];
 
-        public string url { get; private set; }
-
         public bool isDone
         {
             get
@@ -50,7 +48,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             frame = EngineHost.frame;
             string answer;
             if (!EngineHost.Online)

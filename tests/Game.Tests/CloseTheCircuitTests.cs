@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Player;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static CloseTheCircuit;
 
@@ -13,9 +12,9 @@ namespace Game.Tests
     /// <summary>Job 7: a Close the Circuit run, and the board and current rules it rests on.</summary>
     public class CloseTheCircuitTests : PlayerTest
     {
-        static CloseTheCircuit Game => EngineHost.Find("CloseTheCircuit").GetComponent<CloseTheCircuit>();
-        static MiniGameScoring Scoring => EngineHost.Find("CloseTheCircuit").GetComponent<MiniGameScoring>();
-        static LineRenderer Current => EngineHost.Find("BoardCanvas/Current").GetComponent<LineRenderer>();
+        static CloseTheCircuit Game => Get<CloseTheCircuit>("CloseTheCircuit");
+        static MiniGameScoring Scoring => Get<MiniGameScoring>("CloseTheCircuit");
+        static LineRenderer Current => Get<LineRenderer>("BoardCanvas/Current");
         static string State => Build.Get(Game, "gameState").ToString();
         static List<int> PathIndices => (List<int>)Build.Get(Game, "pathIndices");
         static List<TileType> PathTypes => (List<TileType>)Build.Get(Game, "pathTileTypes");
@@ -34,14 +33,6 @@ namespace Game.Tests
         }
 
         static bool Invoke(string method) => (bool)typeof(CloseTheCircuit).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, null);
-
-        /// <summary>Drags from one tile's screen point onto another's.</summary>
-        void Swap(CircuitTile from, CircuitTile to)
-        {
-            Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position);
-            Vector3 b = Camera.main.WorldToScreenPoint(to.transform.position);
-            player.Drag(a.x, a.y, b.x, b.y);
-        }
 
         /// <summary>Puts the generated path right by drags; a wrong path tile is always movable and some movable tile has its type.</summary>
         void Solve()
@@ -64,15 +55,6 @@ namespace Game.Tests
             }
         }
 
-        void WaitFor(Func<bool> done, float seconds)
-        {
-            for (int frame = 0; !done() && frame < seconds * 60; frame++)
-            {
-                EngineHost.Step();
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void PlayedFromTheMenuARunPassesLevelOneThenFailsLevelTwo()
         {
@@ -82,7 +64,7 @@ namespace Game.Tests
             player.Click("MainMenu/Home/MiniGames/CloseTheCircuit");
             player.Click("MainMenu/Home/PlayGroup/Play");
             player.Wait(3f);
-            Assert.Equal("CloseTheCircuit", SceneManager.GetActiveScene().name);
+            Assert.Equal("CloseTheCircuit", Scene);
             Assert.Contains("BLOCKER TILES", player.Show());
             Assert.Equal(9, Tiles.Length);
             Assert.All(Tiles, t => Assert.True(t.isMovable));
@@ -95,9 +77,9 @@ namespace Game.Tests
             Swap(blocker, other);
             Assert.Equal((TileType.blocker, otherType), (other.type, blocker.type));
             Solve();
-            WaitFor(() => Current.positionCount > 0, 8f);
+            Until(() => Current.positionCount > 0, 8f);
             Assert.InRange(Time.time - closed, 5.5f, 6f);
-            WaitFor(() => State == "pass", 15f);
+            Until(() => State == "pass", 15f);
             Assert.All(PathIndices, i => Assert.False(Tiles[i].isMovable));
             string first = Types;
 
@@ -119,7 +101,7 @@ namespace Game.Tests
             CircuitTile wrong = Tiles[PathIndices[k]];
             Swap(Tiles.First(t => t.isMovable && t.type == TileType.blocker), wrong);
             player.Click("BoardCanvas/ApplyHack");
-            WaitFor(() => State == "fail", 1.5f);
+            Until(() => State == "fail", 1.5f);
             Assert.True(Red(wrong));
             Assert.True(wrong.isMovable);
             Assert.All(PathIndices.Take(k), i => Assert.False(Tiles[i].isMovable));
@@ -161,7 +143,7 @@ namespace Game.Tests
                     Assert.False(Invoke("IsValidBoard"));
                     previous = Types;
                     player.Click("BoardCanvas/ApplyHack");
-                    WaitFor(() => State == "pass", 5f);
+                    Until(() => State == "pass", 5f);
                     if (level == 2)
                     {
                         Scoring.level = 8;
@@ -228,7 +210,7 @@ namespace Game.Tests
                 entered[entered.Count - 1].SetTile(Enum.Parse<TileType>(type));
             }
             player.Click("BoardCanvas/ApplyHack");
-            WaitFor(() => State == "fail", 2f);
+            Until(() => State == "fail", 2f);
             Assert.All(entered, t => Assert.False(t.isMovable));
             Assert.Equal(9 - entered.Count, Tiles.Count(t => t.isMovable));
             Assert.Equal(new[] { entered[5] }, Tiles.Where(Red));

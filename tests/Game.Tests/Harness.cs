@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using Player;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +53,41 @@ namespace Game.Tests
         }
 
         protected string Log => output.ToString();
+
+        protected static string Scene => SceneManager.GetActiveScene().name;
+
+        /// <summary>The component on the object at a path; "Name[i]" is the i-th sibling of that name.</summary>
+        protected static T Get<T>(string path) where T : Component => GamePlayer.Resolve(path).GetComponent<T>();
+
+        protected static bool Active(string path) => GamePlayer.Resolve(path).activeInHierarchy;
+
+        protected static string Text(string path) => Get<Text>(path).text;
+
+        /// <summary>Steps frame by frame until the condition holds, for at most that many seconds.</summary>
+        protected static void Until(Func<bool> condition, float seconds)
+        {
+            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
+            {
+                EngineHost.Step();
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>The Unlock the Lock targets, in the game's order.</summary>
+        protected static SOLDEREXTarget[] Targets => EngineHost.Find("Targets").GetComponentsInChildren<SOLDEREXTarget>(true);
+
+        protected static SOLDEREXMarker Marker => Get<SOLDEREXMarker>("Marker");
+
+        /// <summary>The waiting target the marker is over, or null.</summary>
+        protected static SOLDEREXTarget UnderMarker => Targets.FirstOrDefault(t => t.IsWaitingForTrigger() && t.OnTarget(Marker));
+
+        /// <summary>Drags from one tile's screen point onto another's.</summary>
+        protected void Swap(CircuitTile from, CircuitTile to)
+        {
+            Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position);
+            Vector3 b = Camera.main.WorldToScreenPoint(to.transform.position);
+            player.Drag(a.x, a.y, b.x, b.y);
+        }
 
         public void Dispose()
         {

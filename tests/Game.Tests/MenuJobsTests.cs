@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using Xunit;
 
@@ -10,10 +9,6 @@ namespace Game.Tests
     /// <summary>Jobs 1-4, 13, 14 and 16: start-up, main menu, clues, home, settings, rating and audio.</summary>
     public class MenuJobsTests : PlayerTest
     {
-        static bool Active(string path) => EngineHost.Find(path).activeSelf;
-
-        static string Scene => SceneManager.GetActiveScene().name;
-
         static AudioSource Sound(string name) => AudioManager.instance.GetSoundEffectSource(name);
 
         void Menu(int xp, params string[] keys)
@@ -32,7 +27,7 @@ namespace Game.Tests
                 player.Execute($"screen {w} {h}");
                 player.Start();
                 player.Wait(0.05f);
-                Assert.Equal(clip, EngineHost.Find("Splash").GetComponent<VideoPlayer>().clip.name);
+                Assert.Equal(clip, Get<VideoPlayer>("Splash").clip.name);
             }
             GameManager first = GameManager.instance;
             player.Wait(3.85f);
@@ -223,10 +218,6 @@ namespace Game.Tests
             Assert.Equal(new[] { 1f, 1.05f, 1.1f, 1f }, pitches.Select(p => (float)Math.Round(p, 2)));
         }
 
-        SOLDEREXTarget[] Targets => EngineHost.Find("Targets").GetComponentsInChildren<SOLDEREXTarget>(true);
-
-        bool OverTarget() => Targets.Any(t => t.IsWaitingForTrigger() && t.OnTarget(EngineHost.Find("Marker").GetComponent<SOLDEREXMarker>()));
-
         bool Running => !Active("GameUI/countdownGroup") && Time.timeScale > 0.5f && Active("Marker") && !Active("GameUI/continueGroup");
 
         // Taps over waiting targets until the level is reached, then misses once and skips the continue.
@@ -238,8 +229,8 @@ namespace Game.Tests
             }
             for (int frame = 0; frame < 60 * 200; frame++)
             {
-                bool reached = EngineHost.Find("GameUI/gamePanel/levelNumber").GetComponent<UnityEngine.UI.Text>().text == level.ToString();
-                if (Running && (reached ? !OverTarget() : OverTarget()))
+                bool reached = Text("GameUI/gamePanel/levelNumber") == level.ToString();
+                if (Running && (reached ? UnderMarker == null : UnderMarker != null))
                 {
                     player.Tap(540f, 500f);
                     if (reached)
@@ -276,7 +267,7 @@ namespace Game.Tests
             {
                 foreach (string button in new[] { "GameUI/rewardPopup/LevelUp/Continue", "GameUI/rewardPopup/ClaimReward/Claim" })
                 {
-                    if (EngineHost.Find(button).activeInHierarchy)
+                    if (Active(button))
                     {
                         player.Click(button);
                     }

@@ -25,26 +25,6 @@ namespace Game.Tests
             player.Wait(8f);
         }
 
-        static T Get<T>(string path) where T : Component
-        {
-            return Player.GamePlayer.Resolve(path).GetComponent<T>();
-        }
-
-        static bool Active(string path)
-        {
-            GameObject go = Player.GamePlayer.Resolve(path);
-            return go != null && go.activeInHierarchy;
-        }
-
-        static void Until(Func<bool> condition, float seconds)
-        {
-            for (float t = 0f; t < seconds && !condition(); t += 1f / 60f)
-            {
-                EngineHost.Step();
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void IntelLinksListThePlaylistAndPlayTheTappedStream()
         {
@@ -232,16 +212,11 @@ namespace Game.Tests
             player.Click("MainMenu/Home/PlayGroup/Play");
             player.Wait(1f);
             MiniGameScoring scoring = Get<MiniGameScoring>("SOLDEREXGame");
-            SOLDEREXMarker marker = Get<SOLDEREXMarker>("Marker");
             Until(() =>
             {
-                foreach (SOLDEREXTarget target in EngineHost.Find("Targets").GetComponentsInChildren<SOLDEREXTarget>())
+                if (UnderMarker != null)
                 {
-                    if (target.IsWaitingForTrigger() && target.OnTarget(marker))
-                    {
-                        player.Tap(540f, 600f);
-                        break;
-                    }
+                    player.Tap(540f, 600f);
                 }
                 return scoring.level == 2;
             }, 60f);

@@ -1,9 +1,5 @@
-using System;
 using System.Linq;
-using Player;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -13,8 +9,6 @@ namespace Game.Tests
     {
         const string Copies = "UIHelper/Tutorial/Highlighted/";
         static TutorialUI Lessons => UIHelper.instance.tutorialUI;
-        static bool Active(string path) => EngineHost.Find(path).activeInHierarchy;
-        static string Text(string path) => EngineHost.Find(path).GetComponent<Text>().text;
         static string Message => Active("UIHelper/Tutorial/MessagePanel") ? Text("UIHelper/Tutorial/MessagePanel/Message") : "";
         static bool Key(string key) => PlayerPrefs.HasKey(key);
         int Events(string step) => Log.Split('\n').Count(l => l == "Firebase event: " + step + " {}");
@@ -109,13 +103,11 @@ namespace Game.Tests
 
             player.Click(Copies + "PlayGroup(Clone)/Play");
             player.Wait(1f);
-            Assert.Equal("UnlockTheLock", SceneManager.GetActiveScene().name);
+            Assert.Equal("UnlockTheLock", Scene);
             Video();
             TapTo("NOW!!");
-            SOLDEREXMarker marker = EngineHost.Find("Marker").GetComponent<SOLDEREXMarker>();
-            SOLDEREXTarget[] targets = EngineHost.Find("Targets").GetComponentsInChildren<SOLDEREXTarget>();
-            SOLDEREXTarget target = Assert.Single(targets, t => t.IsWaitingForTrigger());
-            Assert.True(target.OnTarget(marker));
+            SOLDEREXTarget target = Assert.Single(Targets, t => t.IsWaitingForTrigger());
+            Assert.True(target.OnTarget(Marker));
             player.Tap(540, 500);
             player.Wait(0.5f);
             Assert.False(target.IsWaitingForTrigger());
@@ -145,9 +137,7 @@ namespace Game.Tests
             Assert.Equal(4, board.childCount);
             CircuitTile[] tiles = board.Cast<Transform>().Select(t => t.GetComponent<CircuitTile>()).ToArray();
             Assert.Equal(new[] { false, true, true, false }, tiles.Select(t => t.isMovable));
-            Vector3 a = Camera.main.WorldToScreenPoint(tiles[1].transform.position);
-            Vector3 b = Camera.main.WorldToScreenPoint(tiles[2].transform.position);
-            player.Drag(a.x, a.y, b.x, b.y);
+            Swap(tiles[1], tiles[2]);
             player.Wait(1f);
             TapTo("APPLY HACK");
             Assert.All(tiles, t => Assert.False(t.isMovable));

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using Player;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -12,13 +10,8 @@ namespace Game.Tests
     /// <summary>Job 6 (a whole Unlock the Lock run), job 15 (ads and consent), job 18's victory-bonus counter.</summary>
     public class UnlockTheLockTests : PlayerTest
     {
-        static MiniGameScoring Scoring => EngineHost.Find("SOLDEREXGame").GetComponent<MiniGameScoring>();
-        static SOLDEREXMarker Marker => EngineHost.Find("Marker").GetComponent<SOLDEREXMarker>();
-        static SOLDEREXTarget[] Targets => (SOLDEREXTarget[])Build.Get(EngineHost.Find("SOLDEREXGame").GetComponent<SOLDEREXGame>(), "targets");
+        static MiniGameScoring Scoring => Get<MiniGameScoring>("SOLDEREXGame");
         static SOLDEREXTarget[] Waiting => Targets.Where(t => t.IsWaitingForTrigger()).ToArray();
-        static SOLDEREXTarget UnderMarker => Waiting.FirstOrDefault(t => t.OnTarget(Marker));
-        static bool Active(string path) => EngineHost.Find(path).activeInHierarchy;
-        static string Text(string path) => EngineHost.Find(path).GetComponent<Text>().text;
         int AdViews(string placement) => Log.Split('\n').Count(l => l.StartsWith("Firebase event: ad_view {placement=" + placement));
 
         /// <summary>The game scene with the intro done, past the first countdown.</summary>
@@ -67,7 +60,7 @@ namespace Game.Tests
             player.Wait(5f);
             player.Click("MainMenu/Home/PlayGroup/Play");
             player.Wait(0.5f);
-            Assert.Equal("UnlockTheLock", SceneManager.GetActiveScene().name);
+            Assert.Equal("UnlockTheLock", Scene);
             Assert.True(Active("GameUI/countdownGroup"));
             player.Wait(1.5f);
             Vector3 start = Marker.transform.position;
@@ -112,7 +105,7 @@ namespace Game.Tests
             SOLDEREXTarget first = Waiting.Single();
             first.SetType(SOLDEREXTarget.Type.reversalAntiClockwise);
             SOLDEREXTarget[] extra = Targets.Where(t => t.IsAvailable()).Take(2).ToArray();
-            LineRenderer line = EngineHost.Find("Layout").GetComponent<LineRenderer>();
+            LineRenderer line = Get<LineRenderer>("Layout");
             for (int i = 0; i < 2; i++)
             {
                 int a = (first.targetIndex + 1 + i) % line.positionCount, b = (a + 1) % line.positionCount;
@@ -122,7 +115,7 @@ namespace Game.Tests
                 extra[i].SetState(SOLDEREXTarget.State.WaitingForTrigger);
                 extra[i].SetType(i == 0 ? SOLDEREXTarget.Type.reversalClockwise : SOLDEREXTarget.Type.normal);
             }
-            Build.Set(EngineHost.Find("SOLDEREXGame").GetComponent<SOLDEREXGame>(), "targetsRequired", 3);
+            Build.Set(Get<SOLDEREXGame>("SOLDEREXGame"), "targetsRequired", 3);
 
             int reversals = 0;
             Clear(target =>
@@ -166,7 +159,7 @@ namespace Game.Tests
                 player.Click("GameUI/gamePanel/Pause");
                 player.Click("GameUI/pauseGroup/" + choice);
                 Assert.True(Active("UIHelper/Confirm") && Active("GameUI/pauseGroup"));
-                Assert.Equal("UnlockTheLock", SceneManager.GetActiveScene().name);
+                Assert.Equal("UnlockTheLock", Scene);
                 player.Click("UIHelper/Confirm/Yes");
                 player.Wait(0.1f);
                 if (choice == "Restart")
@@ -176,7 +169,7 @@ namespace Game.Tests
                     player.Wait(2f);
                 }
             }
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainMenu", Scene);
             Assert.Equal(1f, Time.timeScale);
         }
 
@@ -257,7 +250,7 @@ namespace Game.Tests
         public void VictoryBonusAmountsByLevel()
         {
             Play();
-            GameUI ui = EngineHost.Find("GameUI").GetComponent<GameUI>();
+            GameUI ui = Get<GameUI>("GameUI");
             MethodInfo display = typeof(GameUI).GetMethod("DisplayVictoryBonus", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach ((int level, string bits) in new[] { (4, null), (5, "20"), (10, "26"), (15, "34"), (20, "44"), (25, "57"), (34, "57"), (35, "67"), (47, "77") })
             {
@@ -299,7 +292,7 @@ namespace Game.Tests
             Assert.False(Active("UIHelper/AdPrivacy"));
             Assert.Equal(1, AdViews("SOLDEREX-QuitInter"));
             player.Wait(3.5f);
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal("MainMenu", Scene);
         }
 
         [Fact]
