@@ -921,15 +921,15 @@ public class GameUI : MonoBehaviour {
     //--------------------------------------------------------------------
 
     public void OnClickRetry() {
+        if (xpChangeInProgress)
+            return;
+
         AudioManager.instance.PlaySoundEffect("Click");
         string placement = GameManager.instance.adManager.GetGamePlacement(AdManager.PlacementType.Restart);
         GameManager.instance.adManager.ShowInterstitialIfReady(Retry, Retry, placement);
     }
 
     private void Retry() {
-        if (xpChangeInProgress)
-            return;
-
         HideMenuPanel();
         resultGroup.SetActive(false);
         hasPlayerResponded = true;

@@ -120,12 +120,6 @@ public class IntelUI : MonoBehaviour
                     statusMsg = IntelUI.FAILED_TO_LOAD_TEXT;
                     yield break;
                 }
-                else
-                {
-                    // Set before parsing so that a successful response with no items reports that
-                    // nothing is posted yet.
-                    statusMsg = IntelUI.NO_LINKS;
-                }
 
                 formattedResponse = www.text;
 
@@ -134,6 +128,9 @@ public class IntelUI : MonoBehaviour
             }
         }
 
+        // Set before parsing, for a fresh or a cached response, so that a successful response with
+        // no items reports that nothing is posted yet.
+        statusMsg = IntelUI.NO_LINKS;
         JSONNode data = JSON.Parse(formattedResponse);
 
         // Only the first four playlist items are requested, per maxResults.

@@ -40,10 +40,6 @@ public class ShopUI : MonoBehaviour
         transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1);
         SetCurrencyValues();
         GameManager.instance.analytics.LogStoreVisit();
-    }
-
-    private void Start()
-    {
         StartCoroutine(CarouselCoroutine());
     }
 

@@ -35,6 +35,15 @@ namespace Game.Tests
             player.Click("MainMenu/Home/Intel");
             player.Wait(3f);
             Assert.Contains("MainMenu/Intel/ErrorMessage: STAY TUNED, WE WILL BE POSTING LINKS SOON.", player.Show());
+            player.Click("MainMenu/Intel/Close");
+            player.Execute("offline");
+            player.Click("MainMenu/Home/Intel");
+            player.Wait(3f);
+            player.Click("MainMenu/Intel/Close");
+            player.Execute("online");
+            player.Click("MainMenu/Home/Intel");
+            player.Wait(3f);
+            Assert.Contains("MainMenu/Intel/ErrorMessage: STAY TUNED, WE WILL BE POSTING LINKS SOON.", player.Show());
 
             File.WriteAllText(playlists, ("{'YOUR_PLAYLIST_ID': [" + string.Join(",", Array.ConvertAll(new[] { "one", "two", "three", "four", "five" },
                 n => "{'title': 'Title " + n + "', 'description': 'About " + n + "', 'videoId': 'id-" + n + "'}")) + "]}").Replace('\'', '"'));
@@ -100,6 +109,10 @@ namespace Game.Tests
             player.Wait(7f);
             Assert.Equal("DotActive", Get<Image>("MainMenu/Shop/Dots/Feature").sprite.name);
             Assert.Equal("DotInactive", Get<Image>("MainMenu/Shop/Dots/Merch").sprite.name);
+            player.Click("MainMenu/BottomGroup/Home");
+            player.Click("MainMenu/BottomGroup/Shop");
+            player.Wait(1f);
+            Assert.Equal("DotActive", Get<Image>("MainMenu/Shop/Dots/Merch").sprite.name);
             player.Click("MainMenu/Shop/BitPack1");
             Assert.Contains("UIHelper/Confirm/Message: CONVERT 6 CRYSTALS INTO 200 BITS?", player.Show());
             player.Click("UIHelper/Confirm/Yes");

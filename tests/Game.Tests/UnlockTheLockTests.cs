@@ -214,6 +214,10 @@ namespace Game.Tests
             Scoring.runScore = 2067;
             Miss();
             player.Click("GameUI/continueGroup/Skip");
+            player.Wait(0.5f);
+            player.Click("GameUI/resultGroup/Retry"); // the XP is still counting: neither an ad nor a retry
+            Assert.False(Active("UIHelper/AdPrivacy"));
+            Assert.Equal(0, AdViews("SOLDEREX-RestartInter"));
             foreach ((string rank, int bits, int crystals) in new[] { ("2", 50, 10), ("3", 75, 2) })
             {
                 player.Wait(1.5f);
