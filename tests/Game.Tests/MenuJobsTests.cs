@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Video;
 using Xunit;
@@ -292,7 +293,8 @@ namespace Game.Tests
             rating.AchievedHighscore();
             Assert.False(Active("UIHelper/Rating/Panel"));
             player.Execute("online");
-            rating.AchievedHighscore();
+            // A highscore below level 5, where no victory bonus is offered, asks at once.
+            typeof(GameUI).GetMethod("DisplayVictoryBonus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<GameUI>("GameUI"), new object[] { 2 });
             player.Click("UIHelper/Rating/Panel/RateNow");
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.app", Log);
             Assert.Contains("UIHelper/Notify/Title: THANK YOU", player.Show());
