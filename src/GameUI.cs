@@ -451,6 +451,7 @@ public class GameUI : MonoBehaviour {
         },
         delegate {
             victoryBonusPopup.transform.Find("MainPanel").gameObject.SetActive(false);
+            LogSession();
         }, AdManager.PLACEMENT_VICTORY);
     }
 
@@ -458,6 +459,7 @@ public class GameUI : MonoBehaviour {
 
     public void OnClickCloseVictoryBonus() {
         victoryBonusPopup.transform.Find("MainPanel").gameObject.SetActive(false);
+        LogSession();
         AudioManager.instance.PlaySoundEffect("Click");
         if (scoring.isHighscore)
             UIHelper.instance.rating.AchievedHighscore();
@@ -697,8 +699,9 @@ public class GameUI : MonoBehaviour {
     private void DisplayVictoryBonus(int _level) {
         int reward = 0;
         // Below level 5, or when no rewarded video is loaded, no bonus is offered. The session is
-        // logged here instead, so every result screen logs exactly once, either on this path or in
-        // ApplyVictoryBonus. With no offer to close, a highscore asks for the rating here.
+        // logged here instead, so every result screen logs exactly once, on this path, in
+        // ApplyVictoryBonus or when the offer is declined. With no offer to close, a highscore asks
+        // for the rating here.
         if (_level < 5 || !GameManager.instance.adManager.IsRewardedVideoLoaded()) {
             scoring.isVictoryBonusClaimed = false;
             LogSession();

@@ -251,8 +251,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void VictoryBonusAmountsByLevel()
+        public void VictoryBonusAmountsByLevelAndOneSessionPerResult()
         {
+            PlayerPrefs.SetInt("isPersonlizedAdsPopupShown", 1);
             Play();
             GameUI ui = Get<GameUI>("GameUI");
             MethodInfo display = typeof(GameUI).GetMethod("DisplayVictoryBonus", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -266,6 +267,17 @@ namespace Game.Tests
                     Assert.Equal(bits, Text("GameUI/victoryBonusPopup/MainPanel/Reward/Info/Value"));
                 }
             }
+            // Every result screen logs its session once: with no offer at once, else when the offer is declined or its ad unfinished.
+            Func<int> sessions = () => Log.Split('\n').Count(l => l.StartsWith("Firebase event: solderex_session"));
+            Assert.Equal(1, sessions());
+            player.Click("GameUI/victoryBonusPopup/MainPanel/Close");
+            Assert.Equal(2, sessions());
+            display.Invoke(ui, new object[] { 5 });
+            player.Execute("skipad");
+            player.Click("GameUI/victoryBonusPopup/MainPanel/Watch");
+            player.Wait(3.5f);
+            Assert.Equal(3, sessions());
+            Assert.Equal(0, PlayerPrefs.GetInt("bits"));
         }
 
         [Fact]
