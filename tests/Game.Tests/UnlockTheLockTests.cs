@@ -207,6 +207,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HighscoreIsKeptUnlessBeatenAndTheLastCostHoldsPastTheList()
+        {
+            PlayerPrefs.SetInt("unlockTheLockHighscore", 500);
+            Play(bits: 1000);
+            Scoring.runScore = 400;
+            Scoring.continueNumber = 1;
+            Scoring.currentBitCostIndex = 9;
+            Miss();
+            Assert.Equal("200", Text("GameUI/continueGroup/PayToContinue/Cost"));
+            player.Click("GameUI/continueGroup/Skip");
+            player.Wait(0.5f);
+            Assert.False(Active("GameUI/resultGroup/NewHighscore"));
+            Assert.Equal("500", Text("GameUI/resultGroup/Highscore"));
+            Assert.Equal(500, PlayerPrefs.GetInt("unlockTheLockHighscore"));
+        }
+
+        [Fact]
         public void ResultXpRankUpsClaimBitsThenCrystalsThenVictoryBonus()
         {
             Play(xp: 90);
