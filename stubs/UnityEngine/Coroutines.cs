@@ -179,6 +179,14 @@ namespace UnityEngine
                 return;
             }
             running.Remove(co);
+            // A coroutine waiting on this one goes on in the same frame, as in the engine.
+            foreach (Coroutine waiter in running.ToArray())
+            {
+                if (waiter.wait == co && !waiter.done)
+                {
+                    Resume(waiter);
+                }
+            }
         }
 
         static bool Blocked(Coroutine co)

@@ -62,7 +62,9 @@ namespace Game.Tests
             player.Wait(0.5f);
             Assert.Equal("UnlockTheLock", Scene);
             Assert.True(Active("GameUI/countdownGroup"));
-            player.Wait(1.5f);
+            // The marker shows in the frame the countdown ends, before a tap can be judged.
+            Until(() => Time.timeScale == 1f, 1.5f);
+            Assert.True(Marker.gameObject.activeSelf);
             Vector3 start = Marker.transform.position;
             player.Wait(0.1f);
             Assert.NotEqual(start, Marker.transform.position);
