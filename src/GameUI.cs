@@ -700,13 +700,10 @@ public class GameUI : MonoBehaviour {
         int reward = 0;
         // Below level 5, or when no rewarded video is loaded, no bonus is offered. The session is
         // logged here instead, so every result screen logs exactly once, on this path, in
-        // ApplyVictoryBonus or when the offer is declined. With no offer to close, a highscore asks
-        // for the rating here.
+        // ApplyVictoryBonus or when the offer is declined.
         if (_level < 5 || !GameManager.instance.adManager.IsRewardedVideoLoaded()) {
             scoring.isVictoryBonusClaimed = false;
             LogSession();
-            if (scoring.isHighscore)
-                UIHelper.instance.rating.AchievedHighscore();
             return;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Video;
 using Xunit;
@@ -249,13 +248,12 @@ namespace Game.Tests
             throw new InvalidOperationException("level " + level + " not reached");
         }
 
-        [Fact]
-        public void RatingAsksAfterAHighscoreOnlyPastThreeAttemptsOnlineAndNotOptedOut()
+        // A session of score-0 attempts, then one more to the level, through its result screen's rank-up popups.
+        void Attempts(int lost, int level)
         {
             PlayerPrefsX.SetBool("isPersonlizedAdsPopupShown", true);
-            Progress(0, AllTutorials);
             player.Start("UnlockTheLock");
-            for (int attempt = 0; attempt < 3; attempt++)
+            for (int attempt = 0; attempt < lost; attempt++)
             {
                 PlayTo(1);
                 player.Wait(1f);
@@ -263,7 +261,7 @@ namespace Game.Tests
                 player.Click("GameUI/resultGroup/Retry");
                 player.Wait(6f);
             }
-            PlayTo(5);
+            PlayTo(level);
             for (int i = 0; i < 40 && !Active("GameUI/victoryBonusPopup/MainPanel"); i++)
             {
                 foreach (string button in new[] { "GameUI/rewardPopup/LevelUp/Continue", "GameUI/rewardPopup/ClaimReward/Claim" })
@@ -276,6 +274,19 @@ namespace Game.Tests
                 player.Wait(0.5f);
             }
             Assert.True(Active("GameUI/resultGroup/NewHighscore"));
+        }
+
+        [Fact]
+        public void RatingAsksWhenTheVictoryBonusOfferClosesOnlyPastThreeAttemptsOnlineAndNotOptedOut()
+        {
+            Progress(0, AllTutorials);
+            // A highscore with no victory-bonus offer (below level 5) asks nothing, on the 5th result screen too.
+            Attempts(4, 2);
+            Assert.False(Active("GameUI/victoryBonusPopup/MainPanel"));
+            Assert.False(Active("UIHelper/Rating/Panel"));
+
+            Restart();
+            Attempts(3, 5);
             Assert.False(Active("UIHelper/Rating/Panel"));
             player.Click("GameUI/victoryBonusPopup/MainPanel/Close");
             Assert.True(Active("UIHelper/Rating/Panel"));
@@ -293,8 +304,7 @@ namespace Game.Tests
             rating.AchievedHighscore();
             Assert.False(Active("UIHelper/Rating/Panel"));
             player.Execute("online");
-            // A highscore below level 5, where no victory bonus is offered, asks at once.
-            typeof(GameUI).GetMethod("DisplayVictoryBonus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<GameUI>("GameUI"), new object[] { 2 });
+            rating.AchievedHighscore();
             player.Click("UIHelper/Rating/Panel/RateNow");
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.app", Log);
             Assert.Contains("UIHelper/Notify/Title: THANK YOU", player.Show());
