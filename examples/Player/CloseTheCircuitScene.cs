@@ -19,7 +19,7 @@ namespace Player
     /// spacing = padding = 3, and the board's top-left is at world (-110, 110), so tile (col, row) is at
     /// world x = -110 + 3 + col * (c + 3) + c / 2, y = 110 - 3 - row * (c + 3) - c / 2.
     /// Example: a 3x3 board (c = 60), tile (0, 0) is at world (-77, 77), screen (250.1, 1249.9).
-    /// Drag from one movable tile's screen point to another's to swap them.
+    /// Drag from one movable tile's screen point to another's to swap them; show prints each tile's point.
     /// </summary>
     public static class CloseTheCircuitScene
     {
@@ -39,10 +39,13 @@ namespace Player
 
             if (sprites == null)
             {
-                sprites = new Sprite[8];
+                // Named for what the art shows: its shape and the tile's state (fixed, or locked by the current).
+                string[] names = { "movable blocker", "movable straight", "movable corner", "fixed blocker", "fixed straight",
+                    "fixed corner", "locked straight", "locked corner" };
+                sprites = new Sprite[names.Length];
                 for (int i = 0; i < sprites.Length; i++)
                 {
-                    sprites[i] = Blank("Tile" + i);
+                    sprites[i] = Blank(names[i]);
                 }
             }
             // The prefab is an asset: made once, and again after EngineHost.Reset destroyed it.
@@ -63,13 +66,16 @@ namespace Player
             board.gameObject.AddComponent<Image>().color = Color.clear;
             CircuitTile startTile = Tile(Obj("StartTile", boardRoot), sprites);
             Set(startTile, "timerFill", Img(startTile.transform, "TimerFill"));
+            startTile.transform.Find("Image").GetComponent<Image>().sprite = Blank("start");
             CircuitTile endTile = Tile(Obj("EndTile", boardRoot), sprites);
+            endTile.transform.Find("Image").GetComponent<Image>().sprite = Blank("end");
             CircuitTile draggable = Tile(Obj("DraggableTile", canvas, false), sprites);
             CircuitTile swapA = Tile(Obj("SwapTileA", canvas, false), sprites);
             CircuitTile swapB = Tile(Obj("SwapTileB", canvas, false), sprites);
 
             LineRenderer current = Obj("Current", canvas).AddComponent<LineRenderer>();
             current.startColor = current.endColor = Color.cyan;
+            current.positionCount = 0;
             GameObject warning = Img(canvas, "WarningGFX", false).gameObject;
             ParticleSystem vfx = Obj("StartingVfx", canvas).AddComponent<ParticleSystem>();
             Button hack = Btn(canvas, "ApplyHack", game.OnClickAutoComplete);

@@ -18,7 +18,7 @@ namespace Player
     {
         static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
         // Commands that may come before the first scene starts (the others start "Splash" first).
-        static readonly string[] Settings = { "online", "offline", "screen", "push", "link", "score", "skipad", "prefs" };
+        static readonly string[] Settings = { "online", "offline", "screen", "rotate", "push", "link", "score", "skipad", "prefs" };
         bool started;
 
         public GamePlayer(string dataFolder, int seed = 0, string playlists = null)
@@ -91,6 +91,10 @@ namespace Player
                 case "online": EngineHost.Online = true; break;
                 case "offline": EngineHost.Online = false; break;
                 case "screen": EngineHost.SetScreen((int)Number(w[1]), (int)Number(w[2])); break;
+                case "rotate": Rotate(w[1]); break;
+                case "scroll": Scroll(w[1], Number(w[2])); break;
+                case "pause": EngineHost.SendApplicationPause(true); break;
+                case "resume": EngineHost.SendApplicationPause(false); break;
                 case "push": Firebase.Messaging.FirebaseMessaging.Deliver(rest); break;
                 case "link": Firebase.DynamicLinks.DynamicLinks.Deliver(rest); break;
                 case "score":
@@ -159,7 +163,32 @@ namespace Player
             EngineHost.Step();
         }
 
-        /// <summary>The scene name, then every active panel (a CanvasGroup, clones aside) as "[path]" and every active Text as "path: text".</summary>
+        /// <summary>Sets the vertical position of the active ScrollRect at the path (1 top, 0 bottom, below 0 pulled past the end), as a finger's drag would.</summary>
+        public void Scroll(string path, float y)
+        {
+            GameObject go = Resolve(path);
+            ScrollRect scroll = go != null && go.activeInHierarchy ? go.GetComponent<ScrollRect>() : null;
+            if (scroll == null)
+            {
+                throw new InvalidOperationException("no active scroll view at " + path);
+            }
+            scroll.verticalNormalizedPosition = y;
+            EngineHost.Step();
+        }
+
+        /// <summary>Turns the device: "portrait" or "landscape".</summary>
+        public void Rotate(string orientation)
+        {
+            switch (orientation)
+            {
+                case "portrait": EngineHost.Orientation = DeviceOrientation.Portrait; break;
+                case "landscape": EngineHost.Orientation = DeviceOrientation.LandscapeLeft; break;
+                default: throw new InvalidOperationException("rotate portrait or rotate landscape");
+            }
+        }
+
+        /// <summary>The scene name, then every active panel (a CanvasGroup, clones aside) as "[path]" and every active Text as "path: text",
+        /// and what the boards draw (see ShowDrawing).</summary>
         public string Show()
         {
             StringBuilder sb = new StringBuilder();
@@ -185,6 +214,7 @@ namespace Player
             {
                 sb.Append(path).Append(": ").Append(text.text.Replace("\n", " ")).Append('\n');
             }
+            ShowDrawing(t, path, sb);
             Dictionary<string, int> seen = new Dictionary<string, int>();
             for (int i = 0; i < t.childCount; i++)
             {
@@ -196,6 +226,48 @@ namespace Player
                     ShowTree(child, path + "/" + child.name + (n > 0 ? "[" + n + "]" : ""), sb);
                 }
             }
+        }
+
+        /// <summary>
+        /// What the screen draws at t, at screen points: a circuit tile's art or a sprite as "path: shape name at x,y"
+        /// (the shape the art shows at its rotation: ─ │ ┐ ┌ └ ┘ ■ for tiles, else an arrow), a line as
+        /// "path: line #colour x,y x,y ...".
+        /// </summary>
+        static void ShowDrawing(Transform t, string path, StringBuilder sb)
+        {
+            CircuitTile tile = t.GetComponent<CircuitTile>();
+            SpriteRenderer renderer = t.GetComponent<SpriteRenderer>();
+            Transform art = tile != null ? t.Find("Image") : t;
+            Sprite sprite = tile != null ? art.GetComponent<Image>().sprite : renderer != null && renderer.enabled ? renderer.sprite : null;
+            if (sprite != null)
+            {
+                int quarter = Mathf.RoundToInt(art.eulerAngles.z / 90f) & 3;
+                string shape = sprite.name.EndsWith("straight") ? "─│"[quarter & 1].ToString()
+                    : sprite.name.EndsWith("corner") ? "┐┌└┘"[quarter].ToString()
+                    : sprite.name.EndsWith("blocker") ? "■" : "→↗↑↖←↙↓↘"[Mathf.RoundToInt(art.eulerAngles.z / 45f) & 7].ToString();
+                sb.Append(path).Append(": ").Append(shape).Append(' ').Append(sprite.name).Append(" at ").Append(Point(t.position)).Append('\n');
+            }
+            LineRenderer line = t.GetComponent<LineRenderer>();
+            if (line != null && line.enabled && line.positionCount > 0)
+            {
+                Color c = line.startColor;
+                sb.Append(path).Append(": line #");
+                foreach (float channel in c.a < 1f ? new[] { c.r, c.g, c.b, c.a } : new[] { c.r, c.g, c.b })
+                {
+                    sb.Append(Mathf.RoundToInt(channel * 255f).ToString("X2"));
+                }
+                for (int i = 0; i < line.positionCount; i++)
+                {
+                    sb.Append(' ').Append(Point(line.GetPosition(i)));
+                }
+                sb.Append('\n');
+            }
+        }
+
+        static string Point(Vector3 world)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(world);
+            return Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(p.y);
         }
 
         /// <summary>The object at a path, inactive ones included; "Name[i]" is the i-th sibling of that name.</summary>

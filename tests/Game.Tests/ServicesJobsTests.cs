@@ -83,10 +83,10 @@ namespace Game.Tests
                 && video.clip != null && video.clip.name == "FirstLaunch" && video.isPlaying, 15f);
             Assert.True(Active("UIHelper/Video/Panel/Close") && !Active("UIHelper/Video/Panel/Restart"));
 
-            EngineHost.Orientation = DeviceOrientation.LandscapeLeft;
+            player.Rotate("landscape");
             player.Wait(0.1f);
             Assert.True(Active("UIHelper/Video/Panel/LandscapeClose") && !Active("UIHelper/Video/Panel/Close"));
-            EngineHost.Orientation = DeviceOrientation.Portrait;
+            player.Rotate("portrait");
             player.Wait(0.1f);
             Assert.True(Active("UIHelper/Video/Panel/Close") && !Active("UIHelper/Video/Panel/LandscapeClose"));
 
@@ -199,8 +199,7 @@ namespace Game.Tests
             Transform content = EngineHost.Find(Scores).transform;
             Assert.Equal(20, content.childCount);
             Assert.Contains("(Clone)/Rank: 1\n" + Scores + "/LeaderboardEntry(Clone)/Name: Ninja0\n" + Scores + "/LeaderboardEntry(Clone)/Score: 1,000", player.Show());
-            ScrollRect scroll = Get<ScrollRect>("MainMenu/Leaderboard/Scores/Scroll");
-            scroll.verticalNormalizedPosition = -0.1f;
+            player.Scroll("MainMenu/Leaderboard/Scores/Scroll", -0.1f);
             player.Wait(0.1f);
             Assert.Equal(40, content.childCount);
             player.Wait(2f);
