@@ -187,8 +187,8 @@ namespace Player
             }
         }
 
-        /// <summary>The scene name, then every active panel (a CanvasGroup, clones aside) as "[path]" and every active Text as "path: text",
-        /// and what the boards draw (see ShowDrawing).</summary>
+        /// <summary>The scene name, then every active panel (a CanvasGroup, clones aside) as "[path]", every active Text as "path: text",
+        /// every button or toggle as "path: (button)" or "path: (toggle, on)", and what the boards draw (see ShowDrawing).</summary>
         public string Show()
         {
             StringBuilder sb = new StringBuilder();
@@ -213,6 +213,12 @@ namespace Player
             if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
             {
                 sb.Append(path).Append(": ").Append(text.text.Replace("\n", " ")).Append('\n');
+            }
+            Selectable control = t.GetComponent<Button>() ?? (Selectable)t.GetComponent<Toggle>();
+            if (control != null && control.enabled)
+            {
+                sb.Append(path).Append(control is Toggle toggle ? toggle.isOn ? ": (toggle, on" : ": (toggle, off" : ": (button")
+                    .Append(control.IsInteractable() ? ")\n" : ", disabled)\n");
             }
             ShowDrawing(t, path, sb);
             Dictionary<string, int> seen = new Dictionary<string, int>();

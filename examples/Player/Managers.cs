@@ -135,10 +135,6 @@ namespace Player
             Set(video, "restartButton", Btn(p, "Restart", () => UIHelper.instance.videoUI.OnClickRestart(), false));
             Set(video, "potraitCloseButton", Btn(p, "Close", () => UIHelper.instance.videoUI.Close()));
             Set(video, "landscapeCloseButton", Btn(p, "LandscapeClose", () => UIHelper.instance.videoUI.Close(), false));
-            // The icons, as show prints them: the landscape close button stands where the turned panel puts it.
-            Label(p.Find("Restart"), "Icon", "RESTART");
-            Label(p.Find("Close"), "Icon", "X");
-            Label(p.Find("LandscapeClose"), "Icon", "X");
             return video;
         }
 
