@@ -247,10 +247,11 @@ namespace Player
             Sprite sprite = tile != null ? art.GetComponent<Image>().sprite : renderer != null && renderer.enabled ? renderer.sprite : null;
             if (sprite != null)
             {
-                int quarter = Mathf.RoundToInt(art.eulerAngles.z / 90f) & 3;
+                float z = art.eulerAngles.z;
+                int quarter = Mathf.RoundToInt(z / 90f) & 3;
                 string shape = sprite.name.EndsWith("straight") ? "─│"[quarter & 1].ToString()
                     : sprite.name.EndsWith("corner") ? "┐┌└┘"[quarter].ToString()
-                    : sprite.name.EndsWith("blocker") ? "■" : "→↗↑↖←↙↓↘"[Mathf.RoundToInt(art.eulerAngles.z / 45f) & 7].ToString();
+                    : sprite.name.EndsWith("blocker") ? "■" : "→↗↑↖←↙↓↘"[Mathf.RoundToInt(z / 45f) & 7].ToString();
                 sb.Append(path).Append(": ").Append(shape).Append(' ').Append(sprite.name).Append(" at ").Append(Point(t.position)).Append('\n');
             }
             LineRenderer line = t.GetComponent<LineRenderer>();
