@@ -256,6 +256,8 @@ public class AdManager : MonoBehaviour, IInterstitialAdListener, IRewardedVideoA
 
             if (_adType == Appodeal.INTERSTITIAL)
             {
+                // An ad that still shows after the timeout must not also report success.
+                interstitialSuccessCallback = null;
                 if (interstitialFailureCallback != null)
                 {
                     interstitialFailureCallback();
@@ -263,6 +265,7 @@ public class AdManager : MonoBehaviour, IInterstitialAdListener, IRewardedVideoA
             }
             else if (_adType == Appodeal.REWARDED_VIDEO)
             {
+                rewardedVideoSuccessCallback = null;
                 UIHelper.instance.Notify("IT SEEMS WE COULDN'T SERVE YOUR AD. SORRY ABOUT THAT. PLEASE CHECK YOUR CONNECTION.", "CONNECTION ISSUE", () => 
                 {
                     if (rewardedVideoFailureCallback != null)

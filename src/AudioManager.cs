@@ -141,6 +141,12 @@ public class AudioManager : MonoBehaviour
             // allow this at first frame at timescale > 0
             isTimescaleStopped = false;
         }
+        else if (!isTimescaleStopped)
+        {
+            // Kept one frame after the resume, for a scene load in that frame; later loads find
+            // nothing waiting.
+            SFXToResume = null;
+        }
     }
 
     /// <summary>
@@ -227,6 +233,8 @@ public class AudioManager : MonoBehaviour
         // Waits until the non-looping start clip ends, then switches to the looping clip. A Stop
         // on the source ends this wait early too.
         yield return new WaitWhile(() => s.source.isPlaying == true);
+        // A start clip that ends while time is stopped waits for the resume, which starts it over.
+        if (isTimescaleStopped) yield break;
 
         s.source.loop = true;
         s.source.clip = s.clips[1];

@@ -186,8 +186,8 @@ public class CircuitTile : MonoBehaviour
     public Vector3[] GetTilePositions(CurrentFlow flow)
     {
         // Half the width is used for both axes, so tiles are assumed square. Example: width 100
-        // gives entry and exit points 50 units from the centre.
-        float hRad = rectTransform.sizeDelta.x * 0.5f;
+        // at scale one gives entry and exit points 50 units from the centre.
+        float hRad = rectTransform.sizeDelta.x * 0.5f * transform.lossyScale.x;
         switch (type)
         {
             case TileType.horizontal:

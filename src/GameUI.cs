@@ -154,6 +154,7 @@ public class GameUI : MonoBehaviour {
     private int rewardLevel;
     private bool isLastReward;
     private RewardType rewardType;
+    private IEnumerator bonusTimeCoroutine;
 
     #endregion
 
@@ -225,7 +226,7 @@ public class GameUI : MonoBehaviour {
         // Looping tweens run for the lifetime of the object and just repeat whenever their targets
         // are shown.
         newHighscoreGroup.DOFade(0f, 0.6f).SetLoops(-1, LoopType.Yoyo);
-        rewardStarburst.transform.DORotate(Vector3.forward * 360, 1.5f, RotateMode.Fast).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
+        rewardStarburst.transform.DORotate(Vector3.forward * 360, 1.5f, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
         rewardIcon.transform.DOScale(Vector3.one * 0.8f, 1f).SetLoops(-1, LoopType.Yoyo);
     }
 
@@ -286,7 +287,10 @@ public class GameUI : MonoBehaviour {
 
         bonusTime.gameObject.SetActive(true);
         bonusTime.text = "+" + t;
-        StartCoroutine(BonusTimeCoroutine());
+        // An earlier bonus's timer is stopped so it cannot hide this one early.
+        if (bonusTimeCoroutine != null) StopCoroutine(bonusTimeCoroutine);
+        bonusTimeCoroutine = BonusTimeCoroutine();
+        StartCoroutine(bonusTimeCoroutine);
     }
 
     //--------------------------------------------------------------------

@@ -158,7 +158,9 @@ public class IntelUI : MonoBehaviour
             }
             else
             {
-                thumbnail.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                // Each read of www.texture makes a new texture, so it is read once.
+                Texture2D texture = www.texture;
+                thumbnail.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             }
         }
     }

@@ -168,7 +168,7 @@ public class LeaderboardUI : MonoBehaviour
 		for (int i = 0; i < n; i++)
 		{
 			Leaderboards.LeaderboardEntry entry = new Leaderboards.LeaderboardEntry();
-			entry.rank = currentPosition;
+			entry.rank = currentPosition + i;
 			entry.playerName = "ninja" + UnityEngine.Random.Range(0, 9999);
 			DEBUG_SCORE -= UnityEngine.Random.Range(50, 500);
 			DEBUG_SCORE = Mathf.Clamp(DEBUG_SCORE, 0, Int32.MaxValue);

@@ -100,6 +100,10 @@ public class PlayerProfile : MonoBehaviour {
         }
         else {
             isWeaponBought = PlayerPrefsX.GetBoolArray("isWeaponBought");
+            // An array saved before the weapon list grew is lengthened to match it.
+            if(isWeaponBought.Length < GameManager.instance.weaponsData.Length) {
+                System.Array.Resize(ref isWeaponBought, GameManager.instance.weaponsData.Length);
+            }
         }
     }
 

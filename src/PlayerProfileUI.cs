@@ -93,7 +93,7 @@ public class PlayerProfileUI : MonoBehaviour {
             // weapon from showing.
             int weaponIndex = 0;
             for(int i = 1; i < GameManager.instance.playerProfile.ranks.Length; i++) {
-                if(GameManager.instance.weaponsData[weaponIndex].unlocksAtRank - 1 == i) {
+                if(weaponIndex < GameManager.instance.weaponsData.Length && GameManager.instance.weaponsData[weaponIndex].unlocksAtRank - 1 == i) {
                     // Child i - 1 is the row built for ranks[i].
                     futureRanksContent.transform.GetChild(i - 1).Find("Rewards/Weapon").gameObject.SetActive(true);
                     futureRanksContent.transform.GetChild(i - 1).Find("Rewards/Weapon/Icon").GetComponent<Image>().sprite = GameManager.instance.weaponsData[weaponIndex].icon;

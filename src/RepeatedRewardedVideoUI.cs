@@ -56,7 +56,7 @@ public class RepeatedRewardedVideoUI : MonoBehaviour {
         scheduler.isRewardReady = GameManager.instance.playerProfile.currentRepeatedRewardedVideosAd < repeatedRewardedAdData.adConfigs.Length;
         scheduler.StartCheck();
 
-        startburst.transform.DORotate(Vector3.forward * 360, 1.5f, RotateMode.Fast).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
+        startburst.transform.DORotate(Vector3.forward * 360, 1.5f, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
 
         rewardIcon.transform .DOScale(Vector3.one * 0.8f, 1).SetLoops(-1, LoopType.Yoyo);
         bitPreviewIcon.transform.DOScale(Vector3.one * 0.8f, 1).SetLoops(-1, LoopType.Yoyo);

@@ -93,8 +93,9 @@ public class SOLDEREXGame : MonoBehaviour
             StartCoroutine(GameCoroutine());
         }
 
-        // The timer running out counts as a fail, the same as a missed tap.
-        scoring.timerExpired += () => { gameState = GameState.fail; };
+        // The timer running out counts as a fail, the same as a missed tap, unless the level has
+        // already ended.
+        scoring.timerExpired += () => { if (gameState == GameState.none) gameState = GameState.fail; };
         gameUI.onRestart += RestartLevel;
         gameUI.onContinue += ResumeLevel;
     }

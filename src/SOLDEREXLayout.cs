@@ -74,7 +74,8 @@ public class SOLDEREXLayout : MonoBehaviour
             Vector3 dir = (target - solderexTarget.headPos).normalized;
             while (Vector3.Distance(target, solderexTarget.headPos) > MIN_DISTANCE)
             {
-                solderexTarget.headPos += (dir * solderexTarget.speed * Time.deltaTime);
+                // The step stops at the point, so a long frame cannot carry the head past it.
+                solderexTarget.headPos += (dir * Mathf.Min(solderexTarget.speed * Time.deltaTime, Vector3.Distance(target, solderexTarget.headPos)));
                 solderexTarget.PlaceOnLayout();
                 yield return null;
             }
@@ -85,8 +86,7 @@ public class SOLDEREXLayout : MonoBehaviour
 
     /// <summary>
     /// Walks the path forward from a point until about _distance is covered and returns that
-    /// position. Each step adds half a step length to the distance but moves a full step, so the
-    /// real path covered is about twice _distance.
+    /// position.
     /// </summary>
     public Vector2 GetPointOnPathFrom(Vector2 _point, ref int _pointNextIndex, float _distance)
     {
@@ -104,7 +104,7 @@ public class SOLDEREXLayout : MonoBehaviour
             Vector3 dir = (nextTarget - currentPoint).normalized;
             while (Vector3.Distance(nextTarget, currentPoint) > MIN_DISTANCE)
             {
-                Vector3 movement = (dir * MIN_DISTANCE * 0.5f);
+                Vector3 movement = (dir * MIN_DISTANCE);
                 //Path Covered is += Distance Increased
                 currentDistance += movement.magnitude;
                 //If Path Covered is > _distance then Return The Position with index...
@@ -113,14 +113,14 @@ public class SOLDEREXLayout : MonoBehaviour
                     return currentPoint;
                 }
                 currentPoint += dir * MIN_DISTANCE;
-                if (debug > 100000)
-                {
-                    Debug.LogError("WHILE LOOP STUCK");
-                    return Vector3.zero;
-                }
             }
             currentPoint = nextTarget;
             NextTarget(true, ref _pointNextIndex);
+            if (++debug > 100000)
+            {
+                Debug.LogError("WHILE LOOP STUCK");
+                return Vector3.zero;
+            }
         }
     }
 

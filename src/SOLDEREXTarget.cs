@@ -33,15 +33,15 @@ public class SOLDEREXTarget : MonoBehaviour
     private Vector2 tiling = new Vector2(4f, 1f);
 
     /// <summary>
-    /// Scrolls the shared material offset with Time.time, so every target using the same material
-    /// scrolls in step; reversal and normal scroll in opposite directions.
+    /// Scrolls the material offset with Time.time, so every target scrolls in step; reversal and
+    /// normal scroll in opposite directions. Each reversal target scrolls its own material copy.
     /// </summary>
     private void Update()
     {
         if (lr.enabled)
         {
             if (type == Type.reversalClockwise || type == Type.reversalAntiClockwise)
-                reversalMaterial.SetTextureOffset("_MainTex", new Vector2(scrollSpeed * Time.time, 0));
+                lr.material.SetTextureOffset("_MainTex", new Vector2(scrollSpeed * Time.time, 0));
             else if (type == Type.normal)
                 normalMaterial.SetTextureOffset("_MainTex", new Vector2(-scrollSpeed * Time.time, 0));
         }
@@ -60,17 +60,17 @@ public class SOLDEREXTarget : MonoBehaviour
             lr.startColor = reversalColor;
             lr.endColor = reversalColor;
             lr.material = reversalMaterial;
-            reversalMaterial.SetTextureScale("_MainTex", tiling);
+            lr.material.SetTextureScale("_MainTex", tiling);
             // Negative x tiling mirrors the texture so the clockwise reversal pattern runs the
             // other way; this overrides the scale set just above.
-            reversalMaterial.SetTextureScale("_MainTex", new Vector2(-tiling.x, tiling.y));
+            lr.material.SetTextureScale("_MainTex", new Vector2(-tiling.x, tiling.y));
         }
         else if (_type == Type.reversalAntiClockwise)
         {
             lr.startColor = reversalColor;
             lr.endColor = reversalColor;
             lr.material = reversalMaterial;
-            reversalMaterial.SetTextureScale("_MainTex", tiling);
+            lr.material.SetTextureScale("_MainTex", tiling);
         }
         else if (_type == Type.moving)
         {
@@ -93,9 +93,12 @@ public class SOLDEREXTarget : MonoBehaviour
         StopCoroutine(moveCoroutine);
         isMovingClockwise = !isMovingClockwise;
         // The current tail becomes the new head, so the line turns around in place instead of
-        // jumping.
+        // jumping. The new target lies past every corner the line spans (the first line point is
+        // a corner when the head was dropped near one).
+        int steps = lr.GetPosition(0) == headPos ? lr.positionCount - 1 : lr.positionCount;
         headPos = lr.GetPosition(lr.positionCount - 1);
-        layout.NextTarget(isMovingClockwise, ref targetIndex);
+        for (int i = 0; i < steps; i++)
+            layout.NextTarget(isMovingClockwise, ref targetIndex);
         moveCoroutine = layout.MoveOnPath(this);
         StartCoroutine(moveCoroutine);
     }
@@ -224,10 +227,10 @@ public class SOLDEREXTarget : MonoBehaviour
             if (currentSize < dist)
             {
                 // Adds 0.2 to a short remainder so the final piece stays visible; e.g. 0.05 left
-                // draws 0.25.
+                // draws 0.25, though never past the end of the segment.
                 if (currentSize < minLineLength)
                 {
-                    currentSize += minLineLength;
+                    currentSize = Mathf.Min(currentSize + minLineLength, dist);
                 }
 
                 currentPos += dir * currentSize;

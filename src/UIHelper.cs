@@ -451,6 +451,9 @@ public class UIHelper : MonoBehaviour
 			timeElapsed += Time.unscaledDeltaTime;
 		}
 
-		text.text = end.ToString("N0");
+		if (text != null)
+		{
+			text.text = end.ToString("N0");
+		}
 	}
 }

@@ -164,13 +164,18 @@ namespace Game.Tests
             player.Click("MainMenu/OpX/WeaponPurchased/Claim");
             Assert.Equal((100, 1), (PlayerPrefs.GetInt("bits"), PlayerPrefs.GetInt("selectedWeaponIndex")));
             Weapon(0, "Select");
+            Assert.Equal("110000000", PlayerPrefs.GetString("isWeaponBought"));
+            // As saved before the weapon list grew.
+            PlayerPrefs.SetString("isWeaponBought", "11");
 
             Restart();
             Launch();
             player.Click("MainMenu/BottomGroup/OpX");
-            Assert.Equal("110000000", PlayerPrefs.GetString("isWeaponBought"));
             Assert.Equal("Selected", Get<Image>(Weapons + "/StatusIcon").sprite.name);
             Assert.Equal("Unselected", Get<Image>(Weapons + "[1]/StatusIcon").sprite.name);
+            Weapon(2, "Buy");
+            Assert.Contains("UIHelper/Notify/Message: NOT ENOUGH BITS", player.Show());
+            player.Click("UIHelper/Notify/Ok");
             Weapon(1, "Select");
             Assert.Equal(1, PlayerPrefs.GetInt("selectedWeaponIndex"));
             Assert.Equal("Selected", Get<Image>(Weapons + "[1]/StatusIcon").sprite.name);
