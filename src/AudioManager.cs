@@ -232,7 +232,7 @@ public class AudioManager : MonoBehaviour
 
         // Waits until the non-looping start clip ends, then switches to the looping clip. A Stop
         // on the source ends this wait early too.
-        yield return new WaitWhile(() => s.source.isPlaying == true);
+        yield return new WaitWhile(() => s.source.isPlaying);
         // A start clip that ends while time is stopped waits for the resume, which starts it over.
         if (isTimescaleStopped) yield break;
 
@@ -254,7 +254,7 @@ public class AudioManager : MonoBehaviour
         {
             // loop is true only during the middle phase, so the end clip is played only after the
             // looping clip has taken over; earlier calls just log a warning.
-            if (s.source.loop == true)
+            if (s.source.loop)
             {
                 s.source.clip = s.clips[2];
                 s.source.loop = false;
@@ -306,7 +306,7 @@ public class AudioManager : MonoBehaviour
     public void SetMusicState(bool isBackground)
     {
         float duration = 1f;
-        if (isBackground == true)
+        if (isBackground)
         {
             // SetUpdate(true) runs the tweens on unscaled time, so the music still fades while the
             // game is paused with timeScale 0.

@@ -53,7 +53,6 @@ public class Scheduler : MonoBehaviour
     {
         if (DateTime.TryParse(rrvaResetTime, out DateTime result))
         {
-            int hours = result.Subtract(DateTime.Now).Hours;
             int min = result.Subtract(DateTime.Now).Minutes;
             int sec = result.Subtract(DateTime.Now).Seconds;
             rewardUI.SetRewardButtonStatus(min, sec);
