@@ -24,8 +24,8 @@ public class Tutorial : MonoBehaviour
     public const string CTC_BLOCKER_TILE_COMPLETE_KEY = "CtcBlockerTileTutorialComplete";
 
     /// <summary>
-    /// Rank thresholds used by LoadTutorial. The clues and hacker updates lessons use a literal 2,
-    /// which matches CLUES_UNLOCK_RANK.
+    /// Rank thresholds used by LoadTutorial. The hacker updates lesson uses a literal 2, which
+    /// matches CLUES_UNLOCK_RANK.
     /// </summary>
     public const int CTC_UNLOCK_RANK = 3;
     public const int LEADERBOARD_UNLOCK_RANK = 4;
@@ -144,7 +144,7 @@ public class Tutorial : MonoBehaviour
         {
             StartCoroutine(HackerUpdatesCoroutine());
         }
-        else if (!PlayerPrefs.HasKey(CLUE_COMPLETE_KEY) && GameManager.instance.playerProfile.GetRank().rank >= 2)
+        else if (!PlayerPrefs.HasKey(CLUE_COMPLETE_KEY) && GameManager.instance.playerProfile.GetRank().rank >= CLUES_UNLOCK_RANK)
         {
             StartCoroutine(CluesCoroutine());
         }

@@ -129,9 +129,9 @@ public class TutorialUI : MonoBehaviour
 		message.text = string.Empty;
 
 		// This is 12.5 ms per character, so an 80-character message takes 1 second.
-		float messageLength = 0.025f * _message.Length * 0.5f;
+		float typingDuration = Constants.Tweening.textDuration * _message.Length * 0.5f;
 
-		messageTweener = message.DOText(_message, messageLength)
+		messageTweener = message.DOText(_message, typingDuration)
 		.SetEase(Ease.Linear)
 		.OnComplete(() =>
 		{

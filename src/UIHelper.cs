@@ -147,38 +147,36 @@ public class UIHelper : MonoBehaviour
 			currencyIcons[i].transform.position = from;
 
 			// Per-iteration copy of i for the closures, which run after the loop has moved on.
-			int x = i;
+			int iconIndex = i;
 
 			currencyIcons[i].transform.DOMove(to, duration)
 						   .SetEase(Ease.Linear)
 						   .SetDelay(spawnDelay)
 						   .OnStart(() =>
 			{
-				if (x == 0)
+				if (iconIndex == 0)
 				{
 					AudioManager.instance.PlaySoundEffect("Counting");
 				}
 
-				currencyIcons[x].gameObject.SetActive(true);
+				currencyIcons[iconIndex].gameObject.SetActive(true);
 
 				rewardIcon.transform.DOShakePosition(0.05f, 25f, 10, 90, false, true);
 			})
 						   .OnComplete(() =>
 			{
-				int y = x;
-
 				// Update text
 				textValue += incrementPerHit;
 				text.text = textValue.ToString("N0");
 
 				// Deactivate
-				currencyIcons[x].transform.DOShakePosition(shakeDuration, 10f, 10, 90, false, true)
+				currencyIcons[iconIndex].transform.DOShakePosition(shakeDuration, 10f, 10, 90, false, true)
 								 .OnComplete(() =>
 				{
-					currencyIcons[y].gameObject.SetActive(false);
+					currencyIcons[iconIndex].gameObject.SetActive(false);
 
 					// Only the last icon unblocks input and writes the exact end value.
-					if (x == countClamped - 1)
+					if (iconIndex == countClamped - 1)
 					{
 						inputBlocker.SetActive(false);
 
@@ -237,7 +235,7 @@ public class UIHelper : MonoBehaviour
 
 		notifyGroup.SetActive(true);
 
-		notifyGroup.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).From();
+		notifyGroup.GetComponent<CanvasGroup>().DOFade(0f, Constants.Tweening.fadeDuration).From();
 
 		notifyText.text = message;
 
@@ -267,7 +265,7 @@ public class UIHelper : MonoBehaviour
 
 		AudioManager.instance.PlaySoundEffect("Notification");
 
-		confirmGroup.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).From().SetUpdate(ignoreTimescale);
+		confirmGroup.GetComponent<CanvasGroup>().DOFade(0f, Constants.Tweening.fadeDuration).From().SetUpdate(ignoreTimescale);
 
 		confirmMessage.text = msg.ToUpper();
 		confirmTitle.text = title.ToUpper();
@@ -387,7 +385,7 @@ public class UIHelper : MonoBehaviour
 
 		adPrivacyGroup.SetActive(true);
 
-		adPrivacyGroup.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).From();
+		adPrivacyGroup.GetComponent<CanvasGroup>().DOFade(0f, Constants.Tweening.fadeDuration).From();
 
 		onAdPrivacyComplete = onComplete;
 	}
@@ -433,16 +431,15 @@ public class UIHelper : MonoBehaviour
 	public IEnumerator CountTo(int start, int end, Text text)
 	{
 		float timeElapsed = 0f;
-		float countDuration = 0.65f;
 
-		while (timeElapsed < countDuration)
+		while (timeElapsed < Constants.Tweening.countDuration)
 		{
 			if (text == null)
 			{
 				yield break;
 			}
 
-			float progress = timeElapsed / countDuration;
+			float progress = timeElapsed / Constants.Tweening.countDuration;
 
 			text.text = ((int)Mathf.Lerp(start, end, progress)).ToString("N0");
 
