@@ -17,9 +17,9 @@ namespace UTNotifications
         {
             get
             {
-                if (this.m_Dict.ContainsKey(aKey))
+                if (m_Dict.ContainsKey(aKey))
                 {
-                    return this.m_Dict[aKey];
+                    return m_Dict[aKey];
                 }
                 // A missing key yields a JSONLazyCreator bound to this object and key, instead of
                 // null.
@@ -29,13 +29,13 @@ namespace UTNotifications
             // ArgumentNullException from the dictionary.
             set
             {
-                if (this.m_Dict.ContainsKey(aKey))
+                if (m_Dict.ContainsKey(aKey))
                 {
-                    this.m_Dict[aKey] = value;
+                    m_Dict[aKey] = value;
                 }
                 else
                 {
-                    this.m_Dict.Add(aKey, value);
+                    m_Dict.Add(aKey, value);
                 }
             }
         }
@@ -45,68 +45,68 @@ namespace UTNotifications
             {
                 // Out of range returns null. ElementAt walks the entries, so index access costs
                 // O(n).
-                if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+                if (aIndex < 0 || aIndex >= m_Dict.Count)
                 {
                     return null;
                 }
-                return Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex).Value;
+                return m_Dict.ElementAt(aIndex).Value;
             }
             set
             {
                 // An out-of-range assignment is silently ignored. Nothing is appended by index.
-                if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+                if (aIndex < 0 || aIndex >= m_Dict.Count)
                 {
                     return;
                 }
-                string text = Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex).Key;
-                this.m_Dict[text] = value;
+                string key = m_Dict.ElementAt(aIndex).Key;
+                m_Dict[key] = value;
             }
         }
         public override int Count
         {
             get
             {
-                return this.m_Dict.Count;
+                return m_Dict.Count;
             }
         }
         public override void Add(string aKey, JSONNode aItem)
         {
             if (!string.IsNullOrEmpty(aKey))
             {
-                if (this.m_Dict.ContainsKey(aKey))
+                if (m_Dict.ContainsKey(aKey))
                 {
-                    this.m_Dict[aKey] = aItem;
+                    m_Dict[aKey] = aItem;
                 }
                 else
                 {
-                    this.m_Dict.Add(aKey, aItem);
+                    m_Dict.Add(aKey, aItem);
                 }
             }
             else
             {
                 // A null or empty key stores the item under a fresh GUID string, so repeated
                 // keyless adds never collide.
-                this.m_Dict.Add(Guid.NewGuid().ToString(), aItem);
+                m_Dict.Add(Guid.NewGuid().ToString(), aItem);
             }
         }
         public override JSONNode Remove(string aKey)
         {
-            if (!this.m_Dict.ContainsKey(aKey))
+            if (!m_Dict.ContainsKey(aKey))
             {
                 return null;
             }
-            JSONNode result = this.m_Dict[aKey];
-            this.m_Dict.Remove(aKey);
+            JSONNode result = m_Dict[aKey];
+            m_Dict.Remove(aKey);
             return result;
         }
         public override JSONNode Remove(int aIndex)
         {
-            if (aIndex < 0 || aIndex >= this.m_Dict.Count)
+            if (aIndex < 0 || aIndex >= m_Dict.Count)
             {
                 return null;
             }
-            KeyValuePair<string, JSONNode> keyValuePair = Enumerable.ElementAt<KeyValuePair<string, JSONNode>>(this.m_Dict, aIndex);
-            this.m_Dict.Remove(keyValuePair.Key);
+            KeyValuePair<string, JSONNode> keyValuePair = m_Dict.ElementAt(aIndex);
+            m_Dict.Remove(keyValuePair.Key);
             return keyValuePair.Value;
         }
         public override JSONNode Remove(JSONNode aNode)
@@ -116,8 +116,8 @@ namespace UTNotifications
             {
                 // Matches by reference, not value, and removes only the first match. First throws
                 // when nothing matches, and the catch turns that into null.
-                KeyValuePair<string, JSONNode> keyValuePair = Enumerable.First<KeyValuePair<string, JSONNode>>(Enumerable.Where<KeyValuePair<string, JSONNode>>(this.m_Dict, (KeyValuePair<string, JSONNode> k) => ReferenceEquals(k.Value, aNode)));
-                this.m_Dict.Remove(keyValuePair.Key);
+                KeyValuePair<string, JSONNode> keyValuePair = m_Dict.Where(k => ReferenceEquals(k.Value, aNode)).First();
+                m_Dict.Remove(keyValuePair.Key);
                 result = aNode;
             }
             catch
@@ -130,9 +130,9 @@ namespace UTNotifications
         {
             get
             {
-                foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+                foreach (KeyValuePair<string, JSONNode> pair in m_Dict)
                 {
-                    yield return current.Value;
+                    yield return pair.Value;
                 }
             }
         }
@@ -142,15 +142,15 @@ namespace UTNotifications
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            foreach (KeyValuePair<string, JSONNode> pair in m_Dict)
             {
-                yield return current;
+                yield return pair;
             }
         }
         public override string ToString()
         {
             string text = "{";
-            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            foreach (KeyValuePair<string, JSONNode> pair in m_Dict)
             {
                 // Before the first entry, text is just "{" (length 1). After it, text is longer
                 // than 2, so every later entry gets a leading comma.
@@ -158,15 +158,7 @@ namespace UTNotifications
                 {
                     text += ", ";
                 }
-                string text2 = text;
-                text = string.Concat(new string[]
-                {
-                    text2,
-                    "\"",
-                    JSONNode.Escape(current.Key),
-                    "\":",
-                    current.Value.ToString()
-                });
+                text += "\"" + JSONNode.Escape(pair.Key) + "\":" + pair.Value.ToString();
             }
             text += "}";
             return text;
@@ -174,7 +166,7 @@ namespace UTNotifications
         public override string ToString(string aPrefix)
         {
             string text = "{ ";
-            foreach (KeyValuePair<string, JSONNode> current in this.m_Dict)
+            foreach (KeyValuePair<string, JSONNode> pair in m_Dict)
             {
                 // Same scheme, starting from "{ " (length 2).
                 if (text.Length > 3)
@@ -182,15 +174,7 @@ namespace UTNotifications
                     text += ", ";
                 }
                 text = text + "\n" + aPrefix + "   ";
-                string text2 = text;
-                text = string.Concat(new string[]
-                {
-                    text2,
-                    "\"",
-                    JSONNode.Escape(current.Key),
-                    "\" : ",
-                    current.Value.ToString(aPrefix + "   ")
-                });
+                text += "\"" + JSONNode.Escape(pair.Key) + "\" : " + pair.Value.ToString(aPrefix + "   ");
             }
             text = text + "\n" + aPrefix + "}";
             return text;
@@ -201,11 +185,11 @@ namespace UTNotifications
             // strings each followed by its value. A reader must consume fields in exactly this
             // order.
             aWriter.Write((byte)2);
-            aWriter.Write(this.m_Dict.Count);
-            foreach (string current in this.m_Dict.Keys)
+            aWriter.Write(m_Dict.Count);
+            foreach (string key in m_Dict.Keys)
             {
-                aWriter.Write(current);
-                this.m_Dict[current].Serialize(aWriter);
+                aWriter.Write(key);
+                m_Dict[key].Serialize(aWriter);
             }
         }
     }
