@@ -86,7 +86,7 @@ public class SocialManager : MonoBehaviour
         lb.userScope = UserScope.Global;
         lb.timeScope = TimeScope.Week;
         // Loads ranks 1 to 100 at most.
-        lb.range = new Range(1, 100); //max scores loaded
+        lb.range = new Range(1, MAX_ENTRIES); //max scores loaded
         
         lb.LoadScores(ok => {
             if (ok)
@@ -132,7 +132,7 @@ public class SocialManager : MonoBehaviour
         PlayGamesPlatform.Instance.LoadScores(
             GetLeaderboardID(),
             GooglePlayGames.BasicApi.LeaderboardStart.TopScores,
-            100, // max scores loaded
+            MAX_ENTRIES, // max scores loaded
             GooglePlayGames.BasicApi.LeaderboardCollection.Public,
             GooglePlayGames.BasicApi.LeaderboardTimeSpan.Weekly,
             (data) =>
@@ -261,6 +261,6 @@ public class SocialManager : MonoBehaviour
     
     public string GetLeaderboardID()
     {
-        return "YOUR_LEADERBOARD_ID";
+        return GPGSIds.leaderboard_total_run_score;
     }
 }
