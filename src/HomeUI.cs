@@ -33,7 +33,7 @@ public class HomeUI : MonoBehaviour
 
 	private void OnEnable()
 	{
-		transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+		transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
 
 		SetHackerUpdates();
 
@@ -44,7 +44,7 @@ public class HomeUI : MonoBehaviour
 			GameManager.instance.tutorial.LoadTutorial();
 		}
 
-		ctcLock.SetActive(GameManager.instance.playerProfile.GetRank().rank < 3);
+		ctcLock.SetActive(GameManager.instance.playerProfile.GetRank().rank < Tutorial.CTC_UNLOCK_RANK);
 	}
 
 	private void Start()
@@ -126,9 +126,9 @@ public class HomeUI : MonoBehaviour
 	{
 		if (closeTheCircuitSelected.activeInHierarchy)
 		{
-			if (GameManager.instance.playerProfile.GetRank().rank < 3) 
+			if (GameManager.instance.playerProfile.GetRank().rank < Tutorial.CTC_UNLOCK_RANK) 
 			{
-				UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, 3);
+				UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, Tutorial.CTC_UNLOCK_RANK);
 				AudioManager.instance.PlaySoundEffect("Error");
 				return;
 			}

@@ -36,8 +36,8 @@ public class IntelUI : MonoBehaviour
     public void OpenIntel()
     {
         homeUI.gameObject.SetActive(false);
-        this.gameObject.SetActive(true);
-        transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1);
+        gameObject.SetActive(true);
+        transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1);
         StartCoroutine(LoadCoroutine());
 
         GameManager.instance.analytics.LogIntelLinksVisit();
@@ -51,12 +51,12 @@ public class IntelUI : MonoBehaviour
         errorMessage.gameObject.SetActive(true);
         errorMessage.text = string.Empty;
 
-        this.errorMessage.DOText(LOADING_TEXT.ToUpper(), 0.025f * LOADING_TEXT.Length);
+        errorMessage.DOText(LOADING_TEXT.ToUpper(), Constants.Tweening.textDuration * LOADING_TEXT.Length);
 
         yield return StartCoroutine(GetEntries());
 
         // Close deactivates this object, so a response arriving afterwards must not build entries.
-        if (!this.gameObject.activeSelf) //closed during loading
+        if (!gameObject.activeSelf) //closed during loading
             yield break;
 
         // Empty list covers offline, request failure and a playlist with no items; statusMsg says
@@ -65,7 +65,7 @@ public class IntelUI : MonoBehaviour
         {
             // Typing speed is 0.025 seconds per character, so a 40-character message takes one
             // second.
-            this.errorMessage.DOText(statusMsg.ToUpper(), 0.025f * statusMsg.Length);
+            errorMessage.DOText(statusMsg.ToUpper(), Constants.Tweening.textDuration * statusMsg.Length);
             yield break;
         }
 
@@ -98,7 +98,7 @@ public class IntelUI : MonoBehaviour
        
         if(Application.internetReachability == NetworkReachability.NotReachable)
         {
-            statusMsg = IntelUI.FAILED_TO_LOAD_TEXT;
+            statusMsg = FAILED_TO_LOAD_TEXT;
             yield break;
         }
 
@@ -117,7 +117,7 @@ public class IntelUI : MonoBehaviour
                 if (www.error != null)
                 {
                     print("API Failure : " + www.text);
-                    statusMsg = IntelUI.FAILED_TO_LOAD_TEXT;
+                    statusMsg = FAILED_TO_LOAD_TEXT;
                     yield break;
                 }
 
@@ -130,7 +130,7 @@ public class IntelUI : MonoBehaviour
 
         // Set before parsing, for a fresh or a cached response, so that a successful response with
         // no items reports that nothing is posted yet.
-        statusMsg = IntelUI.NO_LINKS;
+        statusMsg = NO_LINKS;
         JSONNode data = JSON.Parse(formattedResponse);
 
         // Only the first four playlist items are requested, per maxResults.
@@ -170,7 +170,7 @@ public class IntelUI : MonoBehaviour
         // Stops pending loads so they cannot fill content after it is cleared.
         StopAllCoroutines();
         AudioManager.instance.PlaySoundEffect("Click");
-        this.gameObject.SetActive(false);
+        gameObject.SetActive(false);
 
         var contents = content.GetComponentsInChildren<Transform>(true);
         for (int i = 0; i < contents.Length; i++)

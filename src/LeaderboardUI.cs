@@ -31,7 +31,7 @@ public class LeaderboardUI : MonoBehaviour
 
 	private void OnEnable()
 	{
-		transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+		transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
 
 		// Destroy all child objects
 		Transform[] childList = content.GetComponentsInChildren<Transform>();

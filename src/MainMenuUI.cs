@@ -58,7 +58,7 @@ public class MainMenuUI : MonoBehaviour
     {
         // From() makes the whole menu fade in from alpha 0 to its current alpha over half a
         // second.
-        GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
 
         // Opens home first without a sound, so a fresh menu starts silent and previousActiveGroup
         // and lastTab are set before any other tab click.
@@ -81,7 +81,7 @@ public class MainMenuUI : MonoBehaviour
             // Resetting to 0 first makes the bar animate up from empty every time the menu starts,
             // not from a leftover value.
             xpFill.fillAmount = 0;
-            xpFill.DOFillAmount(GameManager.instance.playerProfile.GetProgressToNextRank(), 0.5f);
+            xpFill.DOFillAmount(GameManager.instance.playerProfile.GetProgressToNextRank(), Constants.Tweening.fillAmountDuration);
         }
 
         UpdateCurrency(false);
@@ -157,7 +157,7 @@ public class MainMenuUI : MonoBehaviour
     {
         playerProfileUI.gameObject.SetActive(true);
         AudioManager.instance.PlaySoundEffect("Click");
-        playerProfileUI.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        playerProfileUI.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
     }
 
     public void OnClickShop()
@@ -221,7 +221,7 @@ public class MainMenuUI : MonoBehaviour
         // start from a half-faded alpha.
         group.GetComponent<CanvasGroup>().DOKill();
         group.GetComponent<CanvasGroup>().alpha = 1;
-        group.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        group.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
 
         // Example: a button at (200, 0) puts the highlight at (200, -40).
         tabHighlight.anchoredPosition = button.anchoredPosition + (Vector2.down * tabHighlightVerticalOffset);
@@ -253,7 +253,7 @@ public class MainMenuUI : MonoBehaviour
             {
                 if(showPopup) 
                 {
-                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, 4);
+                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, Tutorial.LEADERBOARD_UNLOCK_RANK);
                 }
                 return false;
             }
@@ -265,7 +265,7 @@ public class MainMenuUI : MonoBehaviour
             {
                 if(showPopup)
                 {
-                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, 5);
+                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, Tutorial.OPX_UNLOCK_RANK);
                 }
                 return false;
             }
@@ -276,7 +276,7 @@ public class MainMenuUI : MonoBehaviour
             {
                 if(showPopup)
                 {
-                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, 5);
+                    UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, Tutorial.OPX_UNLOCK_RANK);
                 }
                 return false;
             }
@@ -289,7 +289,7 @@ public class MainMenuUI : MonoBehaviour
     {
         if(!GameManager.instance.tutorial.AreCluesUnlocked())
         {
-            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, 2);
+            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, Tutorial.CLUES_UNLOCK_RANK);
             AudioManager.instance.PlaySoundEffect("Error");
             return;
         }
@@ -298,14 +298,14 @@ public class MainMenuUI : MonoBehaviour
         clueGroup.gameObject.SetActive(true);
         clueGroup.SetType(CluesUI.Type.chad);
         GameManager.instance.analytics.LogCwcClueVisit();
-        clueGroup.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        clueGroup.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
     }
 
     public void OnClickVyClues()
     {
         if(!GameManager.instance.tutorial.AreCluesUnlocked())
         {
-            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, 2);
+            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, Tutorial.CLUES_UNLOCK_RANK);
             AudioManager.instance.PlaySoundEffect("Error");
             return;
         }
@@ -314,14 +314,14 @@ public class MainMenuUI : MonoBehaviour
         clueGroup.gameObject.SetActive(true);
         clueGroup.SetType(CluesUI.Type.vy);
         GameManager.instance.analytics.LogVyClueVisit();
-        clueGroup.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        clueGroup.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
     }
 
     public void OnClickHackerClues()
     {
         if(!GameManager.instance.tutorial.AreCluesUnlocked())
         {
-            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, 2);
+            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.top, Tutorial.CLUES_UNLOCK_RANK);
             AudioManager.instance.PlaySoundEffect("Error");
             return;
         }
@@ -329,7 +329,7 @@ public class MainMenuUI : MonoBehaviour
         AudioManager.instance.PlaySoundEffect("Click");
         clueGroup.gameObject.SetActive(true);
         clueGroup.SetType(CluesUI.Type.hacker);
-        clueGroup.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        clueGroup.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
     }
 
     /// <summary>

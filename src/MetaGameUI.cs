@@ -32,7 +32,7 @@ public class MetaGameUI : MonoBehaviour
     private void OnEnable()
     {
         // The punch runs on every enable, so each time the tab is opened the panel pops.
-        transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+        transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
     }
 
     private void Start()
@@ -91,11 +91,11 @@ public class MetaGameUI : MonoBehaviour
 
             // Copy the loop index so each listener captures its own value rather than the shared
             // variable i.
-            int c = i;
-            newEntry.transform.Find("Normal").GetComponent<Button>().onClick.AddListener(() => OnClickExpand(c));
-            newEntry.transform.Find("ExpandedPopup").GetComponent<Button>().onClick.AddListener(() => OnClickClose(c));
-            newEntry.transform.Find("ExpandedPopup/Select").GetComponent<Button>().onClick.AddListener(() => OnClickSelect(c));
-            newEntry.transform.Find("ExpandedPopup/Buy").GetComponent<Button>().onClick.AddListener(() => OnClickBuy(c));
+            int index = i;
+            newEntry.transform.Find("Normal").GetComponent<Button>().onClick.AddListener(() => OnClickExpand(index));
+            newEntry.transform.Find("ExpandedPopup").GetComponent<Button>().onClick.AddListener(() => OnClickClose(index));
+            newEntry.transform.Find("ExpandedPopup/Select").GetComponent<Button>().onClick.AddListener(() => OnClickSelect(index));
+            newEntry.transform.Find("ExpandedPopup/Buy").GetComponent<Button>().onClick.AddListener(() => OnClickBuy(index));
 
             newEntry.transform.Find("ExpandedPopup/Buy/Value").GetComponent<Text>().text = weaponsData[i].cost.ToString("N0");
 
@@ -211,7 +211,7 @@ public class MetaGameUI : MonoBehaviour
     {
         GameManager.instance.analytics.WeaponPurchased(weaponsData[_index].title);
         weaponPurchasedPopup.SetActive(true);
-        weaponPurchasedPopup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+        weaponPurchasedPopup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
         weaponPurchasedPopup.transform.Find("Info/Icon").GetComponent<Image>().sprite = weaponsData[_index].icon;
         weaponPurchasedPopup.transform.Find("Info/Title").GetComponent<Text>().text = weaponsData[_index].title.ToUpper();
     }

@@ -25,10 +25,10 @@ public class PlayerProfileUI : MonoBehaviour {
     [SerializeField]
     private ScrollRect scrollRect;
     private void OnEnable() {
-        RankData currentRank = GameManager.instance.playerProfile.GetRank();
+        RankData playerRank = GameManager.instance.playerProfile.GetRank();
 
-        rank.text = currentRank.rank.ToString();
-        rankTitle.text = currentRank.title.ToUpper();
+        rank.text = playerRank.rank.ToString();
+        rankTitle.text = playerRank.title.ToUpper();
 
         currentXp.text = GameManager.instance.playerProfile.xp.ToString("N0");
         closeTheCircuitHighscore.text = GameManager.instance.playerProfile.closeTheCircuitHighscore.ToString("N0");
@@ -36,22 +36,22 @@ public class PlayerProfileUI : MonoBehaviour {
 
         // The player is treated as max rank when the rank number equals the number of ranks, so
         // rank numbers are expected to run 1..ranks.Length.
-        if(currentRank.rank == GameManager.instance.playerProfile.ranks.Length) {
+        if(playerRank.rank == GameManager.instance.playerProfile.ranks.Length) {
             maxRank.SetActive(true);
             progressGroup.SetActive(false);
         }
         else {
             maxRank.SetActive(false);
             progressGroup.SetActive(true);
-            this.currentRank.text = GameManager.instance.playerProfile.GetRank().rank.ToString();
+            currentRank.text = GameManager.instance.playerProfile.GetRank().rank.ToString();
             nextRank.text = (GameManager.instance.playerProfile.GetRank().rank + 1).ToString();
             // The fill is reset to 0 first so the tween animates from empty every time the panel
             // opens.
             progressFill.fillAmount = 0;
-            progressFill.DOFillAmount(GameManager.instance.playerProfile.GetProgressToNextRank(), 0.5f);
+            progressFill.DOFillAmount(GameManager.instance.playerProfile.GetProgressToNextRank(), Constants.Tweening.fillAmountDuration);
         }
 
-        if(currentRank.rank == GameManager.instance.playerProfile.ranks.Length) {
+        if(playerRank.rank == GameManager.instance.playerProfile.ranks.Length) {
             Instantiate(maxRankEntryPrefab, futureRanksContent.transform);
         }
         else {
@@ -72,7 +72,7 @@ public class PlayerProfileUI : MonoBehaviour {
                 tr.Find("RankTitle").GetComponent<Text>().text = r.title;
 
                 // Ranks below the current one show as claimed and dimmed.
-                if(i < currentRank.rank) {
+                if(i < playerRank.rank) {
                     tr.Find("Rewards").gameObject.SetActive(false);
                     tr.Find("RewardClaimed").gameObject.SetActive(true);
                     tr.GetComponent<CanvasGroup>().alpha = 0.35f;

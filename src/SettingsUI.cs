@@ -13,7 +13,7 @@ public class SettingsUI : MonoBehaviour
     private void OnEnable()
     {
         // Plays a short punch-scale each time the panel opens.
-        transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1);
+        transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1);
     }
 
     private void Start()
@@ -37,13 +37,13 @@ public class SettingsUI : MonoBehaviour
         gameObject.SetActive(false);
     }
 
-    private void AudioToggleChanged(Toggle change)
+    private void AudioToggleChanged(Toggle toggle)
     {
-        audioOn.SetActive(change.isOn);
-        audioOff.SetActive(!change.isOn);
+        audioOn.SetActive(toggle.isOn);
+        audioOff.SetActive(!toggle.isOn);
         // Every change, including the one at Start, is passed on to AudioManager and plays a
         // click.
-        AudioManager.instance.SetAudioPreference(change.isOn);
+        AudioManager.instance.SetAudioPreference(toggle.isOn);
         AudioManager.instance.PlaySoundEffect("Click");
     }
 

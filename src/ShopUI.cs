@@ -37,7 +37,7 @@ public class ShopUI : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1);
+        transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1);
         SetCurrencyValues();
         GameManager.instance.analytics.LogStoreVisit();
         StartCoroutine(CarouselCoroutine());

@@ -41,8 +41,8 @@ public class StatusUI : MonoBehaviour
             
             title.text = string.Empty;
             description.text = string.Empty;
-            float delay = _description.Length * 0.025f;
-            tweener = description.DOText(_description.ToUpper(), delay).SetEase(Ease.Linear);
+            float duration = _description.Length * Constants.Tweening.textDuration;
+            tweener = description.DOText(_description.ToUpper(), duration).SetEase(Ease.Linear);
             title.DOText(_title, 0.25f, false, ScrambleMode.Custom, scrambleChars).SetEase(Ease.InQuart);
         }
     }
