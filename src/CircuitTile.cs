@@ -39,7 +39,7 @@ public class CircuitTile : MonoBehaviour
     {
         // The early return happens while an outline is shown or auto-complete runs; nothing
         // follows it at present.
-        if (outline.gameObject.activeInHierarchy == true || CloseTheCircuit.instance.autoCompleteInProgress)
+        if (outline.gameObject.activeInHierarchy || CloseTheCircuit.instance.autoCompleteInProgress)
         {
             return;
         }

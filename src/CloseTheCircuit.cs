@@ -442,7 +442,7 @@ public class CloseTheCircuit : MonoBehaviour
             return;
         }
 
-        int try_ = 0;
+        int attempts = 0;
         // Fixed tiles are picked from the whole board. A fixed path tile stays in its solved
         // position, and a fixed blocker stays where it was generated.
         while(immovableIndices.Count < numOfFixedTiles)
@@ -453,9 +453,9 @@ public class CloseTheCircuit : MonoBehaviour
                 immovableIndices.Add(randomIndex);
             }
 
-            try_++;
+            attempts++;
             // Caps the random picks so a bad fixed-tile count cannot hang the frame.
-            if(try_>10000)
+            if(attempts>10000)
             {
                 Debug.LogError("Fatal Error");
                 return;
@@ -838,7 +838,7 @@ public class CloseTheCircuit : MonoBehaviour
                 c.SetTile(TileType.cornerBR);
 
             }
-            else if (r < PATH_CONCENTRATION)
+            else if (r < 0.75f)
             {
                 c.SetTile(TileType.cornerTL);
 
@@ -1443,7 +1443,7 @@ public class CloseTheCircuit : MonoBehaviour
                     // Six yoyo loops of 0.4 s flash the board for 2.4 s and end back on the
                     // original colour before it is cleared. The input blocker stops swaps during
                     // the flash.
-                    Tween flashBoardTween = boardBG.DOColor(this.boardPassColor, 0.4f).SetEase(Ease.Linear).SetLoops(6, LoopType.Yoyo).OnComplete(delegate
+                    Tween flashBoardTween = boardBG.DOColor(boardPassColor, 0.4f).SetEase(Ease.Linear).SetLoops(6, LoopType.Yoyo).OnComplete(delegate
                     {
                         boardBG.color = Color.clear;
                     });
@@ -1462,7 +1462,7 @@ public class CloseTheCircuit : MonoBehaviour
 
                     AudioManager.instance.PlaySoundEffect("CTCShortCircuit");
                     Image boardBG = board.GetComponent<Image>();
-                    Tween flashBoardTween = boardBG.DOColor(this.boardFailColor, 0.4f).SetEase(Ease.Linear).SetLoops(6, LoopType.Yoyo).OnComplete(delegate
+                    Tween flashBoardTween = boardBG.DOColor(boardFailColor, 0.4f).SetEase(Ease.Linear).SetLoops(6, LoopType.Yoyo).OnComplete(delegate
                     {
                         boardBG.color = Color.clear;
                     });
@@ -1527,7 +1527,7 @@ public class CloseTheCircuit : MonoBehaviour
 
     IEnumerator TutorialCoroutine()
     {
-        var t_ = GameManager.instance.tutorial;
+        var tutorial = GameManager.instance.tutorial;
         ctcInput.enabled = false;
         gameState = GameState.none;
         autoCompleteInProgress = false;
@@ -1547,7 +1547,7 @@ public class CloseTheCircuit : MonoBehaviour
         string message = "We're ready to do our own " + ColorManager.ApplyColor("Hacking", ColorManager.blue) + "! Time to give the " + ColorManager.ApplyColor("Hacker", ColorManager.red) + " a taste of his own medicine!";
         UIHelper.instance.tutorialUI.SetMessage(message.ToUpper(), true);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         message = "Electrical Current will start flowing from the " + ColorManager.ApplyColor("start", ColorManager.blue) + " tile.";
         UIHelper.instance.tutorialUI.SetMessage(message.ToUpper(), true);
@@ -1555,7 +1555,7 @@ public class CloseTheCircuit : MonoBehaviour
         UIHelper.instance.tutorialUI.SetHandLabel("START TILE");
         UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(startTile.transform.position);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         message = "The " + ColorManager.ApplyColor("Current", ColorManager.blue) + " must reach the " + ColorManager.ApplyColor("end tile", ColorManager.blue) + ".";
         UIHelper.instance.tutorialUI.SetMessage(message.ToUpper(), true);
@@ -1563,13 +1563,13 @@ public class CloseTheCircuit : MonoBehaviour
         UIHelper.instance.tutorialUI.SetHandLabel("END TILE");
         UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(endTile.transform.position);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         message = "Connect the " + ColorManager.ApplyColor("start", ColorManager.blue) + " and " + ColorManager.ApplyColor("end tiles", ColorManager.blue) + " together.";
         UIHelper.instance.tutorialUI.SetMessage(message.ToUpper(), true);
         UIHelper.instance.tutorialUI.hand.SetActive(value: false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         ctcInput.enabled = true;
         message = ColorManager.ApplyColor("Drag", ColorManager.blue) + " and " + ColorManager.ApplyColor("Drop", ColorManager.blue) + " to " + ColorManager.ApplyColor("Swap Tiles.", ColorManager.blue);
@@ -1581,11 +1581,11 @@ public class CloseTheCircuit : MonoBehaviour
         UIHelper.instance.tutorialUI.hand.transform.DOKill(complete: true);
         UIHelper.instance.tutorialUI.hand.transform.DOMove(Camera.main.WorldToScreenPoint(spawnedTiles[2].transform.position), 1.25f).SetLoops(-1, LoopType.Yoyo);
 
-        CircuitTile _tile = spawnedTiles[1].GetComponent<CircuitTile>();
-        yield return new WaitUntil(() => _tile.type == TileType.cornerTR);
+        CircuitTile tile = spawnedTiles[1].GetComponent<CircuitTile>();
+        yield return new WaitUntil(() => tile.type == TileType.cornerTR);
 
         // Locks both swapped tiles so the tutorial board cannot be changed again.
-        _tile.SetImmovable(false);
+        tile.SetImmovable(false);
         spawnedTiles[2].GetComponent<CircuitTile>().SetImmovable(false);
 
         UIHelper.instance.tutorialUI.hand.transform.DOKill();
@@ -1606,7 +1606,7 @@ public class CloseTheCircuit : MonoBehaviour
 
         UIHelper.instance.tutorialUI.hand.SetActive(value: false);
 
-        this.speedForLevel = autocompleteCurrentSpeed;
+        speedForLevel = autocompleteCurrentSpeed;
         moveCurrentCoroutine = MoveCurrentCoroutine();
         StartCoroutine(moveCurrentCoroutine);
 
@@ -1615,7 +1615,7 @@ public class CloseTheCircuit : MonoBehaviour
         message = "Thanks " + ColorManager.ApplyColor(GameManager.instance.playerProfile.GetRank().title.ToUpper(), ColorManager.blue) + "! Keep Connecting Circuits to grant us access to " + ColorManager.ApplyColor("Project Zorgo's", ColorManager.red) + " Computer.";
         UIHelper.instance.tutorialUI.SetMessage(message.ToUpper(), true);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         GameManager.instance.isGameTutorial = false;
         UIHelper.instance.tutorialUI.CloseMessage();
@@ -1652,7 +1652,7 @@ public class CloseTheCircuit : MonoBehaviour
             {
                 if(!spawnedTiles[i].GetComponent<CircuitTile>().isMovable)
                 {
-                    yield return StartCoroutine(FixedTitleTutorialCoroutine(spawnedTiles[i].transform.position));
+                    yield return StartCoroutine(FixedTileTutorialCoroutine(spawnedTiles[i].transform.position));
                     break;
                 }
             }
@@ -1665,7 +1665,7 @@ public class CloseTheCircuit : MonoBehaviour
         ctcInput.enabled = false;
         autocompleteBtn.enabled = false;
 
-        var t_ = GameManager.instance.tutorial;
+        var tutorial = GameManager.instance.tutorial;
 
         UIHelper.instance.tutorialUI.SetMessagePanelLocation(TutorialUI.PanelLocation.bottom);
         string message = "Beware of " + ColorManager.ApplyColor("Blocker Tiles", ColorManager.red) + ", they can't be used as part of your circuit";
@@ -1675,7 +1675,7 @@ public class CloseTheCircuit : MonoBehaviour
         UIHelper.instance.tutorialUI.SetHandLabel("BLOCKER TILE");
         UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(tileWorldPos);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         UIHelper.instance.tutorialUI.CloseMessage();
         yield return new WaitForSeconds(0.25f);
@@ -1686,13 +1686,13 @@ public class CloseTheCircuit : MonoBehaviour
         gameUI.SetGamepanel(isActive: true);
     }
 
-    IEnumerator FixedTitleTutorialCoroutine(Vector2 tileWorldPos)
+    IEnumerator FixedTileTutorialCoroutine(Vector2 tileWorldPos)
     {
         gameUI.SetGamepanel(isActive: false);
         ctcInput.enabled = false;
         autocompleteBtn.enabled = false;
 
-        var t_ = GameManager.instance.tutorial;
+        var tutorial = GameManager.instance.tutorial;
 
         UIHelper.instance.tutorialUI.SetMessagePanelLocation(TutorialUI.PanelLocation.bottom);
         string message = "Some levels have Fixed Tiles that can't be " + ColorManager.ApplyColor("Dragged", ColorManager.blue) + " or " + ColorManager.ApplyColor("Dropped", ColorManager.blue) + ". They look like this.";
@@ -1702,7 +1702,7 @@ public class CloseTheCircuit : MonoBehaviour
         UIHelper.instance.tutorialUI.SetHandLabel("FIXED TILE");
         UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(tileWorldPos);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         UIHelper.instance.tutorialUI.CloseMessage();
         yield return new WaitForSeconds(0.25f);
@@ -1714,13 +1714,13 @@ public class CloseTheCircuit : MonoBehaviour
     }
     IEnumerator StartDelayCoroutine()
     {
-        this.startDelayInProgress = true;
-        this.startingVfx.Play();
+        startDelayInProgress = true;
+        startingVfx.Play();
         float duration = delayBeforeFlowStarts;
         startTile.timerFill.fillAmount = 1;
         Tween t = startTile.timerFill.DOFillAmount(0f, duration).SetEase(Ease.Linear);
         yield return t.WaitForCompletion();
-        this.startingVfx.Clear();
+        startingVfx.Clear();
         startDelayInProgress = false;
     }
 
@@ -1744,7 +1744,7 @@ public class CloseTheCircuit : MonoBehaviour
     {
         // InverseLerp clamps this to 0..1. It is 0 at level 1 and 1 at maxDifficultyLevel and
         // beyond.
-        float normalizedLeveL = Mathf.InverseLerp(1, maxDifficultyLevel, scoring.level);
+        float normalizedLevel = Mathf.InverseLerp(1, maxDifficultyLevel, scoring.level);
 
         CTCDifficultyData.Stats stats;
         // levels is indexed from level 1, and past its end the last entry is reused. scoring.level
@@ -1763,11 +1763,11 @@ public class CloseTheCircuit : MonoBehaviour
         numOfFixedTiles = stats.fixedTiles;
         delayBeforeFlowStarts = stats.delayBeforeFlowStarts; 
 
-        flippedTilesPc = Mathf.Lerp(minFlippedTilePc, maxFlippedTilePc, normalizedLeveL);
-        blockerTilesPc =Mathf.Lerp(minBlockerTilePc, maxBlockerTilePc, normalizedLeveL);
+        flippedTilesPc = Mathf.Lerp(minFlippedTilePc, maxFlippedTilePc, normalizedLevel);
+        blockerTilesPc =Mathf.Lerp(minBlockerTilePc, maxBlockerTilePc, normalizedLevel);
         // Allocated time falls from the max to the min as levels rise. Example: at 0.5, with a max
         // of 60 and a min of 30, it gives 45.
-        timeAllocatedForLevel = Mathf.RoundToInt(Mathf.Lerp(maxTimeAllocatedForLevel, minTimeAllocatedForLevel, normalizedLeveL));
+        timeAllocatedForLevel = Mathf.RoundToInt(Mathf.Lerp(maxTimeAllocatedForLevel, minTimeAllocatedForLevel, normalizedLevel));
     }
 
     #endregion
