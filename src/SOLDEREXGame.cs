@@ -244,7 +244,7 @@ public class SOLDEREXGame : MonoBehaviour
                 // first level when timeAtLevelStart is 0, avoiding a divide by zero.
                 if (timeAtLevelStart > 0)
                 {
-                    reduction = (int)Mathf.Lerp(0, 5, (float)scoring.GetSecondsRemaining() / (float)timeAtLevelStart);
+                    reduction = (int)Mathf.Lerp(0, 5, scoring.GetSecondsRemaining() / (float)timeAtLevelStart);
                 }
 
                 scoring.SetSecondsRemaining(reduction + timeAllocated);
@@ -387,15 +387,15 @@ public class SOLDEREXGame : MonoBehaviour
             // The count grows from 1 at the lowest difficulty to one less than the number of
             // points at the highest, e.g. 6 points gives 1 to 5 targets.
             int targetsCount = Mathf.RoundToInt(Mathf.Lerp(1, layout.lr.positionCount - 1, difficultyPercent));
-            List<int> ints = new List<int>();
+            List<int> segmentStarts = new List<int>();
             for (int i = 0; i < targetsCount; i++)
             {
                 // Picks distinct segment start indices, retrying on a duplicate; the count stays
                 // below the number of points, so this always ends.
-                int num = Random.Range(0, layout.lr.positionCount);
-                if (!ints.Contains(num))
+                int segmentStart = Random.Range(0, layout.lr.positionCount);
+                if (!segmentStarts.Contains(segmentStart))
                 {
-                    ints.Add(num);
+                    segmentStarts.Add(segmentStart);
                 }
                 else
                 {
@@ -404,12 +404,12 @@ public class SOLDEREXGame : MonoBehaviour
             }
             // Sorting puts targets in path order, so the first target placed is the first one
             // along the path.
-            ints.Sort();
+            segmentStarts.Sort();
             levelSnapshot.targetsData = new List<LevelSnapshot.TargetData>();
-            for (int i = 0; i < ints.Count; i++)
+            for (int i = 0; i < segmentStarts.Count; i++)
             {
                 bool noPlacement = false;
-                int p1 = ints[i];
+                int p1 = segmentStarts[i];
                 int p2 = p1 + 1;
                 // The last point wraps to the first, closing the loop.
                 if (p2 == layout.lr.positionCount) p2 = 0;
@@ -467,7 +467,7 @@ public class SOLDEREXGame : MonoBehaviour
         _target.SetType(SOLDEREXTarget.Type.moving);
         _target.SetSpeed(Random.Range(targetSpeed - targetSpeedVariance, targetSpeed + targetSpeedVariance));
         _target.StopMovingTarget();
-        _target.StartMovingTarget(Random.value > 0.5f ? true : false);
+        _target.StartMovingTarget(Random.value > 0.5f);
     }
 
     void SetScalingTarget(SOLDEREXTarget _target)
@@ -525,7 +525,7 @@ public class SOLDEREXGame : MonoBehaviour
     /// </summary>
     IEnumerator TutorialCoroutine()
     {
-        Tutorial t_ = GameManager.instance.tutorial;
+        Tutorial tutorial = GameManager.instance.tutorial;
 
         gameUI.SetGamepanel(false);
 
@@ -561,7 +561,7 @@ public class SOLDEREXGame : MonoBehaviour
 
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
 
         Color startColor = layout.lr.startColor;
@@ -572,13 +572,13 @@ public class SOLDEREXGame : MonoBehaviour
 
         UIHelper.instance.tutorialUI.hand.SetActive(true);
         UIHelper.instance.tutorialUI.SetHandLabel("VIRUS");
-        UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(target.GetComponent<SOLDEREXTarget>().headPos);
+        UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(target.headPos);
 
         msg = "We must remove these " + ColorManager.ApplyColor("viruses", ColorManager.red) + "!";
 
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         layout.lr.startColor = startColor;
         layout.lr.endColor = startColor;
@@ -589,7 +589,7 @@ public class SOLDEREXGame : MonoBehaviour
         UIHelper.instance.tutorialUI.SetHandLabel("REMOVAL GADGET");
         UIHelper.instance.tutorialUI.hand.transform.position = Camera.main.WorldToScreenPoint(marker.transform.position);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         UIHelper.instance.tutorialUI.hand.SetActive(false);
         UIHelper.instance.tutorialUI.SetHandLabel("TAP HERE");
@@ -599,7 +599,7 @@ public class SOLDEREXGame : MonoBehaviour
 
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         UIHelper.instance.tutorialUI.CloseMessage();
 
@@ -627,27 +627,27 @@ public class SOLDEREXGame : MonoBehaviour
 
         UIHelper.instance.tutorialUI.SetMessage(ColorManager.ApplyColor("TAP", ColorManager.blue) + " NOW!!", true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         _target.SetState(SOLDEREXTarget.State.Triggered);
         msg = "Good job, you removed the " + ColorManager.ApplyColor("hacker's virus", ColorManager.red) + "!";
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         msg = "Don't rush! If your " + ColorManager.ApplyColor("removal gadget", ColorManager.blue) +
             " goes past the " + ColorManager.ApplyColor("virus", ColorManager.red) + ", "
             + "you can get it when it comes back around!";
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         msg = "Keep removing " + ColorManager.ApplyColor("viruses", ColorManager.red)
             + " to keep the " + ColorManager.ApplyColor("hacker", ColorManager.red)
             + " out of the " + ColorManager.ApplyColor("BrisaRo Network", ColorManager.blue) + ".";
         UIHelper.instance.tutorialUI.SetMessage(msg.ToUpper(), true, false, false);
 
-        yield return t_.WaitForUserCoroutine();
+        yield return tutorial.WaitForUserCoroutine();
 
         GameManager.instance.isGameTutorial = false;
         UIHelper.instance.tutorialUI.CloseMessage();

@@ -97,7 +97,7 @@ public class SOLDEREXLayout : MonoBehaviour
 
         //Loop till the Path Distance Covered is > or = _distance
         print("<color = blue > DEBUG WHILE LOOP </color>");
-        int debug = 0;
+        int safetyCheck = 0;
         while (true)
         {
             Vector3 nextTarget = lr.GetPosition(_pointNextIndex);
@@ -116,7 +116,7 @@ public class SOLDEREXLayout : MonoBehaviour
             }
             currentPoint = nextTarget;
             NextTarget(true, ref _pointNextIndex);
-            if (++debug > 100000)
+            if (++safetyCheck > 100000)
             {
                 Debug.LogError("WHILE LOOP STUCK");
                 return Vector3.zero;

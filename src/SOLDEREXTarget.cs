@@ -303,7 +303,7 @@ public class SOLDEREXTarget : MonoBehaviour
         if(newState == State.Triggered)
         {
             float _triggerDuration = 0.35f;
-            Camera.main.DOShakePosition(0.15f, 0.25f, vibrato: 10, randomness: 90); ;
+            Camera.main.DOShakePosition(0.15f, 0.25f, vibrato: 10, randomness: 90);
             lr.DOColor(new Color2(lr.startColor, lr.endColor), new Color2(Color.clear, Color.clear), _triggerDuration).OnComplete(() =>
             {
                 SetState(State.Disabled);

@@ -28,7 +28,7 @@ public class UnlockTheLockTarget : MonoBehaviour
 		float duration = Random.Range(0.15f, 0.25f);
 		bool toggle = true;
 
-		for (; ; )
+		while (true)
 		{
 			float timeElapsed = 0f;
 
