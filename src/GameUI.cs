@@ -236,7 +236,7 @@ public class GameUI : MonoBehaviour {
 
     private void ShowMenuPanel() {
         menuPanel.SetActive(true);
-        menuPanel.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).From().SetUpdate(true);
+        menuPanel.GetComponent<CanvasGroup>().DOFade(0f, Constants.Tweening.fadeDuration).From().SetUpdate(true);
         UpdateTopPanel(GameManager.instance.playerProfile.GetRankIndex());
     }
 
@@ -299,7 +299,7 @@ public class GameUI : MonoBehaviour {
         AudioManager.instance.SetMusicState(false);
         AudioManager.instance.PlaySoundEffect("Notification");
         pauseGroup.SetActive(true);
-        pauseGroup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f).SetUpdate(true);
+        pauseGroup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration).SetUpdate(true);
 
         if (!menuPanel.activeInHierarchy) {
             ShowMenuPanel();
@@ -387,7 +387,7 @@ public class GameUI : MonoBehaviour {
         // AcceptRevive or SkipRevive.
         hasPlayerResponded = false;
         continueGroup.SetActive(true);
-        continueGroup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+        continueGroup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
 
         continueFill.fillAmount = 0;
         // After CONTINUE_WAIT_DURATION seconds with no choice, the fill's OnComplete declines the
@@ -545,7 +545,7 @@ public class GameUI : MonoBehaviour {
         AudioManager.instance.PlaySoundEffect("Notification");
         hasPlayerResponded = false;
         resultGroup.SetActive(true);
-        resultGroup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f);
+        resultGroup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration);
         resultMiniGameTitle.text = GameManager.instance.gameType == GameManager.GameType.UnlockTheLock ? "Destroy the Virus".ToUpper() : "Hack Project Zorgo".ToUpper();
 
         score.text = scoring.runScore.ToString("N0");
@@ -727,12 +727,12 @@ public class GameUI : MonoBehaviour {
             // From level 25 up the reward starts at 57 and grows by 10 for every full 10 levels
             // past 25. Level 34 gives 57, level 35 gives 67, and level 47 gives 57 + 2 × 10 = 77.
             int factor = _level - 25;
-            factor = (int)(factor / 10);
+            factor = factor / 10;
             reward = 57 + (factor * 10);
         }
 
         AudioManager.instance.PlaySoundEffect("Notification");
-        victoryBonusPopup.transform.Find("MainPanel").DOPunchScale(Vector3.one * 0.25f, 0.2f).SetUpdate(true);
+        victoryBonusPopup.transform.Find("MainPanel").DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration).SetUpdate(true);
         victoryBonusPopup.transform.Find("MainPanel").gameObject.SetActive(true);
 
         victoryBonusPopup.transform.Find("MainPanel/Reward/Info/Value").GetComponent<Text>().text = reward.ToString("N0");
@@ -749,9 +749,9 @@ public class GameUI : MonoBehaviour {
         isRewardRecieved = false;
         rewardLevel = level;
         rewardPopup.SetActive(true);
-        rewardPopup.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).From();
+        rewardPopup.GetComponent<CanvasGroup>().DOFade(0f, Constants.Tweening.fadeDuration).From();
         rewardPopup.transform.Find("LevelUp").gameObject.SetActive(true);
-        rewardPopup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f).SetUpdate(true);
+        rewardPopup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration).SetUpdate(true);
 
         rewardPopup.transform.Find("ClaimReward").gameObject.SetActive(false);
         rewardPopup.transform.Find("LevelUp/Info/Rank").GetComponent<Text>().text = GameManager.instance.playerProfile.ranks[level].rank.ToString();
@@ -823,7 +823,7 @@ public class GameUI : MonoBehaviour {
 
     private void DisplayBitReward() {
         rewardType = RewardType.bits;
-        rewardPopup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f).SetUpdate(true);
+        rewardPopup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration).SetUpdate(true);
 
         rewardPopup.transform.Find("ClaimReward/Info/Title").GetComponent<Text>().text = "Bits".ToUpper();
         rewardPopup.transform.Find("ClaimReward/Info/Icon").GetComponent<Image>().sprite = GameManager.instance.playerProfile.ranks[rewardLevel].bitIcon;
@@ -834,7 +834,7 @@ public class GameUI : MonoBehaviour {
 
     private void DisplayShardReward() {
         rewardType = RewardType.shards;
-        rewardPopup.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f).SetUpdate(true);
+        rewardPopup.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration).SetUpdate(true);
 
         rewardPopup.transform.Find("ClaimReward/Info/Title").GetComponent<Text>().text = "Crystals".ToUpper();
         rewardPopup.transform.Find("ClaimReward/Info/Icon").GetComponent<Image>().sprite = GameManager.instance.playerProfile.ranks[rewardLevel].shardIcon;
@@ -1054,17 +1054,13 @@ public class GameUI : MonoBehaviour {
     //--------------------------------------------------------------------
 
     public int GetXpRequiredForNextRank(int xp) {
-        int _prev = 0;
-
         for (int i = 0; i < GameManager.instance.playerProfile.ranks.Length; i++) {
             if (GameManager.instance.playerProfile.ranks[i].cumulativeXP > xp) {
-                int start = _prev;
                 int end = GameManager.instance.playerProfile.ranks[i].cumulativeXP;
                 // This is the XP still needed to reach the next threshold. At 175 XP toward 250 it
                 // returns 75, and past the last threshold it returns -1.
                 return end - xp;
             }
-            _prev = GameManager.instance.playerProfile.ranks[i].cumulativeXP;
         }
 
         return -1; //Error

@@ -78,7 +78,7 @@ public class RepeatedRewardedVideoUI : MonoBehaviour {
         SetLock();
 
         if (!GameManager.instance.tutorial.AreRewardsUnlocked()) {
-            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, 5);
+            UIHelper.instance.SetUnlocksAt(UIHelper.PanelLocation.bottom, Tutorial.OPX_UNLOCK_RANK);
 
             AudioManager.instance.PlaySoundEffect("Error");
 
@@ -108,8 +108,8 @@ public class RepeatedRewardedVideoUI : MonoBehaviour {
     void PreviewRewards() {
         panel.SetActive(true);
 
-        panel.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1).SetUpdate(true);
-        panel.GetComponent<CanvasGroup>().DOFade(0, 0.5f).From();
+        panel.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1).SetUpdate(true);
+        panel.GetComponent<CanvasGroup>().DOFade(0, Constants.Tweening.fadeDuration).From();
 
         // Safe to index only because OnClickOpen and ClaimRewardCoroutine check the counter
         // against adConfigs.Length first.
@@ -169,13 +169,13 @@ public class RepeatedRewardedVideoUI : MonoBehaviour {
         claimRewardGroup.SetActive(true);
 
         if(rewardType == RewardType.Bits) {
-            panel.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1).SetUpdate(true);
+            panel.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1).SetUpdate(true);
             rewardIcon.sprite = bitsIcon;
             rewardTitle.text = "Bits".ToUpper();
             rewardValue.text = adConfig.bitsValue.ToString();
         }
         else if(rewardType == RewardType.Shards) {
-            panel.transform.DOPunchScale(Vector3.one * 0.25f, 0.2f, 10, 1).SetUpdate(true);
+            panel.transform.DOPunchScale(Vector3.one * Constants.Tweening.punchScaleStrength, Constants.Tweening.punchScaleDuration, 10, 1).SetUpdate(true);
             rewardIcon.sprite = shardsIcon;
             rewardTitle.text = "Crystals".ToUpper();
             rewardValue.text = adConfig.shardsValue.ToString();

@@ -12,7 +12,7 @@ public class VictoryBonusUI : MonoBehaviour
     private string resetTime;
 
     public const int RESET_LIMIT = 4;
-    private const int RESETS_AFTER_EVERY_HOUR = 24;
+    private const int RESET_AFTER_HOURS = 24;
     private const string KEY = "victoryBonusKey";
 
     void Start()
@@ -38,7 +38,7 @@ public class VictoryBonusUI : MonoBehaviour
 
     private void Schedule()
     {
-        resetTime = DateTime.Now.AddHours(RESETS_AFTER_EVERY_HOUR).ToString();
+        resetTime = DateTime.Now.AddHours(RESET_AFTER_HOURS).ToString();
         PlayerPrefs.SetString(KEY, resetTime);
     }
 
