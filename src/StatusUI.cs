@@ -25,7 +25,7 @@ public class StatusUI : MonoBehaviour
     /// </summary>
     public void Set(string _title, string _description, bool effect = true)
     {
-        if (effect == false)
+        if (!effect)
         {
             title.text = _title;
             description.text = _description;
